@@ -1,0 +1,9 @@
+using Goodies;
+
+namespace Pawnbarian.Presentation
+{
+    /// <summary>
+    /// Pool for LifeItemView prefabs.
+    /// </summary>
+    public class LifeItemViewPool : PrefabPool<LifeItemView> { }
+}
