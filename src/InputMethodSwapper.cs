@@ -4,7 +4,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.EventSystems;
 using System;
 using Goodies;
-using UnityEngine.Serialization;
 using Pawnbarian;
 
 /// <summary>

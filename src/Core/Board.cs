@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Goodies;
-using Pawnbarian.Effects;
 using UnityEngine;
 
 namespace Pawnbarian.Core

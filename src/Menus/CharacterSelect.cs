@@ -5,11 +5,9 @@ using FMODUnity;
 using Goodies;
 using Lean.Localization;
 using Pawnbarian.Core;
-using Pawnbarian.Core.Triggers;
 using Pawnbarian.Presentation;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 namespace Pawnbarian.Menus

@@ -93,7 +93,7 @@ namespace Pawnbarian.Menus
 
         public override void SetDefaultSelection()
         {
-            if (InputMethodSwapper.instance.Method == InputMethodSwapper.MethodType.MouseAndKeyboard)
+            if (InputMethodSwapper.instance.Method == InputMethodSwapper.InputMethod.Pointer)
                 return;
             
             // With gamepad input, Continue is selected if visible, otherwise New Game; mouse and

@@ -149,7 +149,7 @@ namespace Pawnbarian.Menus
         public virtual void SetDefaultSelection()
         {
             // With a mouse no element is preselected, keeping hover-driven selection.
-            if (InputMethodSwapper.instance.Method == InputMethodSwapper.InputMethod.Mouse) return;
+            if (InputMethodSwapper.instance.Method == InputMethodSwapper.InputMethod.Pointer) return;
 
             if (defaultSelection != null)
             {

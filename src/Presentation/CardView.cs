@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Pawnbarian.Core;
-using Pawnbarian.Core.Utils;
 using Goodies;
 
 namespace Pawnbarian.Presentation {

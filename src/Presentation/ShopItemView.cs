@@ -57,7 +57,7 @@ namespace Pawnbarian.Presentation
             // this.
             switch (shopItem.Unit)
             {
-                case Unit.GoldBag:
+                case CostUnit.Gold:
                     goldCost.text = shopItem.Cost.ToString();
                     goldCost.color = shopItem.IsAffordable ? Colors.Gold : Colors.Red;
                     goldIcon.sprite = goldIcons.RandomElement();

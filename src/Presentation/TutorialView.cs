@@ -85,7 +85,7 @@ namespace Pawnbarian.Presentation
         {
             // Moves focus to the button only for non-mouse input, and only while the button is
             // visible, so gamepad users can still press it.
-            if (InputMethodSwapper.instance.Method == InputMethodSwapper.InputMethod.Mouse)
+            if (InputMethodSwapper.instance.Method == InputMethodSwapper.InputMethod.Pointer)
             {
                 return;
             }

@@ -1,4 +1,3 @@
-using Goodies.Assets;
 using System;
 using System.Collections;
 using UnityEngine;

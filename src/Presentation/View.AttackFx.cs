@@ -1,4 +1,3 @@
-using Goodies.Assets;
 using System.Collections;
 using UnityEngine;
 using Pawnbarian.Core;

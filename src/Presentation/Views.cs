@@ -56,6 +56,7 @@ namespace Pawnbarian.Presentation
             tutorialView.Bind(game, this);
             
             endTurnButton    .Bind(game, this);
+            endTurnButton    .onClick.AddListener(game.Player.SkipTurn);
             extraActionButton.Bind(game, this);
             berserkerCounter .Bind(game, this);
             

@@ -1,0 +1,235 @@
+// The engine's part for a host with no scene: it sets the data folders, creates the scene's root
+// objects a run needs, runs the frames, and turns typed commands into what a player does on screen.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Lean.Localization;
+using Pawnbarian;
+using Pawnbarian.Core;
+using UnityEngine;
+
+public static class Program
+{
+	const string Help = "commands: new | continue | hero [name] | dungeon [name] | chain [n] | play <card> <square, e.g. c3> | end | action | ok | help | quit";
+
+	static Game game;
+	static readonly List<string> lines = new List<string>();
+	static bool runOver;
+
+	public static void Main(string[] args)
+	{
+		Application.dataPath = AppContext.BaseDirectory;
+		Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+		Application.persistentDataPath = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "board-game-example");
+		Directory.CreateDirectory(Application.persistentDataPath);
+		Host.Logged += line => lines.Add(line);
+		LoadScene();
+
+		Console.WriteLine(Help);
+		PrintMenu();
+		while (!Host.QuitRequested)
+		{
+			Console.Write("> ");
+			var input = Console.ReadLine();
+			if (input == null) break;
+			var words = input.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) continue;
+			var error = Run(words);
+			if (error != null)
+			{
+				Console.WriteLine(error);
+				continue;
+			}
+			Settle();
+			Print();
+		}
+	}
+
+	// The scene's root objects; a reload starts them anew, as the engine does between runs.
+	static void LoadScene()
+	{
+		Host.Reset();
+		game = new GameObject("Game").AddComponent<Game>();
+		var localization = new GameObject("Localization");
+		localization.SetActive(false);
+		localization.AddComponent<LeanLocalization>();
+		SetSceneField(localization.AddComponent<LeanLanguageLoader>(), "game", game);
+		SetSceneField(localization.AddComponent<GameSound>(), "game", game);
+		localization.SetActive(true);
+		Settle();
+	}
+
+	// What the scene's serialized references would hold.
+	static void SetSceneField(object component, string field, object value)
+	{
+		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(component, value);
+	}
+
+	static string Run(string[] words)
+	{
+		var player = game.Player;
+		var inRun = player != null && !runOver && game.State != Game.GameState.Losing;
+		switch (words[0])
+		{
+			case "help":
+				return Help;
+			case "quit":
+				Application.Quit();
+				return null;
+			case "new":
+			case "continue":
+				if (inRun) return "a run is going on";
+				if (words[0] == "continue" && !game.RunDataExists) return "no saved run";
+				if (game.Dungeon == null || !game.GetAvailableDungeons().Contains(game.Dungeon)) return "choose an available dungeon";
+				if (player != null) LoadScene();
+				runOver = false;
+				if (words[0] == "new") game.StartGame(false); else game.ContinueGame();
+				Bind();
+				return null;
+			case "hero":
+				if (inRun) return "not during a run";
+				if (words.Length < 2) return string.Join("\n", game.PlayerTypes.Select(type => $"{type.name}{(game.IsCharacterUnlocked(type.Id) ? "" : " (locked)")}{(type.Id == game.PlayerTypeId ? " *" : "")}"));
+				var hero = game.PlayerTypes.Find(type => type.name.Equals(words[1], StringComparison.OrdinalIgnoreCase));
+				if (hero == null || !game.IsCharacterUnlocked(hero.Id)) return "no such unlocked hero";
+				game.PlayerTypeId = hero.Id;
+				game.Settings.SelectedCharacter = game.PlayerTypeId;
+				if (!game.IsChainAvailable(game.ChainLevel)) game.ChainLevel = game.MaxChainAvailable();
+				return null;
+			case "dungeon":
+				if (inRun) return "not during a run";
+				var dungeons = game.GetAvailableDungeons().ToList();
+				if (words.Length < 2) return string.Join("\n", dungeons.Select(d => $"{d.name} ({d.FloorCount} floors){(game.IsDungeonConquered(game.PlayerType, game.ChainLevel, d) ? " conquered" : "")}{(d.Id == game.DungeonId ? " *" : "")}"));
+				var dungeon = dungeons.Find(d => d.name.Equals(words[1], StringComparison.OrdinalIgnoreCase));
+				if (dungeon == null) return "no such available dungeon";
+				game.DungeonId = dungeon.Id;
+				game.Settings.SelectedDungeon = game.DungeonId;
+				return null;
+			case "chain":
+				if (inRun) return "not during a run";
+				if (words.Length < 2) return $"chain {game.ChainLevel}, available up to {game.MaxChainAvailable()}";
+				if (!int.TryParse(words[1], out var chain) || chain < 0 || !game.IsChainAvailable(chain)) return "that chain is locked";
+				game.ChainLevel = chain;
+				game.Settings.SelectedChain = game.ChainLevel;
+				return null;
+		}
+
+		if (!inRun) return "start a run first: new or continue";
+		if (game.IsTutorialLocked && words[0] != "ok") return "the tutorial waits: type ok";
+		switch (words[0])
+		{
+			case "ok":
+				if (!game.IsTutorialLocked) return "nothing to acknowledge";
+				game.IsTutorialLocked = false;
+				game.inputActions.Enable();
+				return null;
+			case "end":
+				if (!player.IsAcceptingInput || game.State != Game.GameState.Fighting) return "not your turn";
+				player.SkipTurn();
+				return player.Moves > 0 ? "this turn cannot be skipped" : null;
+			case "action":
+				if (!player.IsAcceptingInput || !player.Type.HasRule(PlayerRule.ShogunCharges)) return "no hero action now";
+				player.ConsumeCharges();
+				return null;
+			case "play":
+				if (!player.IsAcceptingInput || game.IsProcessingMidTurnTriggers) return "not your turn";
+				if (words.Length < 3 || !int.TryParse(words[1], out var index) || index < 1 || index > player.Hand.Count) return "play <card 1-" + player.Hand.Count + "> <square>";
+				var card = player.Hand[index - 1];
+				var square = ParseSquare(words[2]);
+				if (square == null || !card.piece.PossibleMoves(game.Board, player.Tile.Position).Contains(square.Value)) return "that card cannot reach that square";
+				var tile = game.Board[square.Value];
+				if (tile.IsTutorialLocked) return "the tutorial forbids that square now";
+				player.PlayCard(card, tile);
+				return null;
+		}
+		return "unknown command; " + Help;
+	}
+
+	static Vector2Int? ParseSquare(string text)
+	{
+		if (text.Length != 2) return null;
+		var position = new Vector2Int(char.ToLower(text[0]) - 'a', text[1] - '1');
+		return game.Board.IsInbounds(position) ? position : null;
+	}
+
+	static void Bind()
+	{
+		game.WonGame += () => runOver = true;
+		game.LostGame += () => lines.Add("The hero falls. The run is lost.");
+		game.WonFloor += () => lines.Add("Floor won.");
+		game.SpawnedVictoryFloor += () => lines.Add("Dungeon conquered: the portal ends the run, the stairs lead into the gauntlet.");
+		game.WonGame += () => lines.Add("The run is won.");
+		game.UnlockedChain += (hero, oldChain, newChain) => lines.Add($"Chain {newChain} unlocked.");
+		game.UnlockedCharacter += () => lines.Add("A new hero is unlocked.");
+		if (game.Tutorial != null) game.Tutorial.TutorialProgressed += (text, showButton) => lines.Add($"Tutorial: {text}{(showButton ? " [ok]" : "")}");
+	}
+
+	// Runs frames until the game waits for the player: a turn or a shop open for input, a tutorial
+	// step to acknowledge, or the run over.
+	static void Settle()
+	{
+		var quiet = 0;
+		for (var frame = 0; frame < 60 * 600 && quiet < 90 && !Host.QuitRequested; frame++)
+		{
+			Host.Step();
+			var player = game.Player;
+			var waiting = player == null || runOver || game.State == Game.GameState.Losing || game.IsTutorialLocked
+				|| (player.IsAcceptingInput && !game.IsProcessingMidTurnTriggers);
+			quiet = waiting ? quiet + 1 : 0;
+		}
+	}
+
+	static void PrintMenu()
+	{
+		Console.WriteLine($"hero {game.PlayerType?.name}, dungeon {game.Dungeon?.name}, chain {game.ChainLevel}{(game.RunDataExists ? $"; saved run: {game.RunData}" : "")}");
+	}
+
+	static void Print()
+	{
+		foreach (var line in lines) Console.WriteLine(line);
+		lines.Clear();
+		var player = game.Player;
+		if (player == null || Host.QuitRequested)
+		{
+			PrintMenu();
+			return;
+		}
+		var board = game.Board;
+		for (var y = board.Height - 1; y >= 0; y--)
+		{
+			var row = $"{y + 1} ";
+			for (var x = 0; x < board.Width; x++) row += "|" + Cell(board[x, y]);
+			Console.WriteLine(row + "|");
+		}
+		Console.WriteLine("   " + string.Concat(Enumerable.Range(0, board.Width).Select(x => $"   {(char)('a' + x)}    ")));
+		var floor = game.FloorIndex < game.Dungeon.FloorCount ? $"{game.FloorIndex + 1}/{game.Dungeon.FloorCount}" : $"gauntlet {game.FloorIndex - game.Dungeon.FloorCount + 1}";
+		Console.WriteLine($"{game.Dungeon.name} floor {floor}, {(runOver ? "run won" : game.State.ToString())}{(game.IsShop ? " (shop)" : game.IsVictoryFloor ? " (victory floor)" : "")}");
+		Console.WriteLine($"lives {player.Lives}/{player.MaxLives}  shields {player.Shields}  moves {player.Moves}  gold {player.Gold}  charges {player.Charges}");
+		for (var i = 0; i < player.Hand.Count; i++)
+		{
+			var card = player.Hand[i];
+			var upgrades = card.UpgradeCount > 0 ? $" [{string.Join(", ", card.Upgrades)}]" : "";
+			var squares = card.piece.PossibleMoves(board, player.Tile.Position).Select(p => $"{(char)('a' + p.x)}{p.y + 1}");
+			Console.WriteLine($"  {i + 1}: {card.piece.name}{upgrades} -> {string.Join(" ", squares)}");
+		}
+	}
+
+	// A square: its unit, blight (~), attack marks (!), and the stairs (^) or portal (O) when open.
+	static string Cell(Tile tile)
+	{
+		var unit = tile.Unit switch
+		{
+			Player => "HERO",
+			Enemy enemy => enemy.Type.name,
+			UpgradeItem item => $"{item.Upgrade}${item.Cost}",
+			ShopItem item => $"Life${item.Cost}",
+			_ => "",
+		};
+		var marks = (tile.Blights > 0 ? $"~{tile.Blights}" : "") + (tile.AttackSources.Count > 0 ? $"!{tile.AttackSources.Values.Sum()}" : "");
+		if (game.State == Game.GameState.Shopping && tile == game.Board.FloorExitTile) marks += "^";
+		if (game.IsVictoryFloor && tile == game.Board.RunExitTile) marks += "O";
+		var text = (unit.Length > 7 - marks.Length ? unit.Substring(0, Math.Max(0, 7 - marks.Length)) : unit) + marks;
+		return text.PadRight(7);
+	}
+}
