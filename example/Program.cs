@@ -28,7 +28,7 @@ public static class Program
 		LoadScene();
 
 		Console.WriteLine(Help);
-		PrintMenu();
+		Print();
 		while (!Host.QuitRequested)
 		{
 			Console.Write("> ");
@@ -85,8 +85,8 @@ public static class Program
 				if (game.Dungeon == null || !game.GetAvailableDungeons().Contains(game.Dungeon)) return "choose an available dungeon";
 				if (player != null) LoadScene();
 				runOver = false;
+				game.StartingGame += Bind;
 				if (words[0] == "new") game.StartGame(false); else game.ContinueGame();
-				Bind();
 				return null;
 			case "hero":
 				if (inRun) return "not during a run";

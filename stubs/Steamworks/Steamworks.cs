@@ -9,9 +9,9 @@ namespace Steamworks
 	{
 		static SteamClient()
 		{
+			// A scene reload leaves the client running; only this session's records are dropped.
 			Host.Resetting += () =>
 			{
-				IsValid = false;
 				SteamUserStats.Stats.Clear();
 				SteamUserStats.Achievements.Clear();
 			};

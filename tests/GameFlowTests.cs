@@ -1,0 +1,307 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Pawnbarian;
+using Pawnbarian.Core;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The run's jobs, driven as the screens drive Game and Player.
+/// </summary>
+public class GameFlowTests
+{
+	static bool WaitForShop(Game game) => Engine.RunUntil(() => game.State == Game.GameState.Shopping && game.Player.IsAcceptingInput);
+
+	/// <summary>
+	/// Leaves one enemy above the player and captures it with a king.
+	/// </summary>
+	static void WinFloor(Game game)
+	{
+		var position = game.Player.Tile.Position;
+		Engine.OnlyEnemy(game, "Grunt", position.x, position.y + 1);
+		game.Player.PlayCard(Engine.HandCard(game, "ChessKing"), game.Board[position.x, position.y + 1]);
+		Assert.True(WaitForShop(game));
+	}
+
+	static void ConquerCrypt(Game game)
+	{
+		for (var floor = 0; floor < 3; floor++)
+		{
+			WinFloor(game);
+			if (game.IsShop)
+			{
+				TakeStairs(game);
+				Engine.WaitForTurn(game);
+			}
+		}
+		Assert.True(game.IsVictoryFloor);
+	}
+
+	/// <summary>
+	/// Plays a card in hand onto an empty square it reaches.
+	/// </summary>
+	static void PlayToEmptySquare(Game game)
+	{
+		var (card, square) = game.Player.Hand
+			.SelectMany(c => c.piece.PossibleMoves(game.Board, game.Player.Tile.Position).Select(p => (c, p)))
+			.First(move => game.Board[move.p].Unit == null);
+		game.Player.PlayCard(card, game.Board[square]);
+	}
+
+	static void TakeStairs(Game game)
+	{
+		var rook = Engine.HandCard(game, "ChessRook");
+		game.Player.PlayCard(rook, game.Board.FloorExitTile);
+	}
+
+	[Fact]
+	public void NewRunStartsOnTheFirstFloorAndIsSaved()
+	{
+		var folder = Engine.NewFolder();
+		var game = Engine.Start(saveFolder: folder);
+		Assert.Equal(0, game.FloorIndex);
+		Assert.Equal(Game.GameState.Fighting, game.State);
+		Assert.Same(game.Board.FloorEntranceTile, game.Player.Tile);
+		Assert.Equal(3, game.Player.Hand.Count);
+		Assert.Equal(2, game.Player.Moves);
+		Assert.True(game.EnemyManager.EnemiesCount > 0);
+		// The enemies have moved once and telegraph their attacks.
+		Assert.Contains(game.Board.Tiles, tile => tile.AttackSources.Count > 0);
+		Assert.True(File.Exists(Path.Combine(folder, "run.json")));
+		Assert.True(game.RunDataExists);
+	}
+
+	[Fact]
+	public void PlayingACardCapturesMovesAndSpendsAMove()
+	{
+		var game = Engine.Start();
+		var player = game.Player;
+		Engine.OnlyEnemy(game, "Grunt", 4, 4);
+		game.EnemyManager.SpawnEnemy(Engine.Asset<EnemyType>("EnemyType/Grunt"), game.Board[2, 1]);
+		var king = Engine.HandCard(game, "ChessKing");
+		var kills = player.TotalKills;
+
+		player.PlayCard(king, game.Board[2, 1]);
+		Assert.Same(game.Board[2, 1], player.Tile);
+		Assert.Same(player, game.Board[2, 1].Unit);
+		Assert.Equal(kills + 1, player.TotalKills);
+		Assert.Equal(1, player.Moves);
+		Assert.DoesNotContain(king, player.Hand);
+		Assert.Contains(king, player.Discarded);
+		Assert.Equal(Game.GameState.Fighting, game.State);
+	}
+
+	[Fact]
+	public void EndingTheTurnLetsTheEnemiesActAndStartsTheNext()
+	{
+		var game = Engine.Start();
+		var player = game.Player;
+		player.SkipTurn();
+		Assert.Equal(0, player.Moves);
+		Assert.False(player.IsAcceptingInput);
+		Engine.WaitForTurn(game);
+		Assert.Equal(2, player.TotalTurns);
+		Assert.Equal(2, player.Moves);
+		Assert.Equal(3, player.Hand.Count);
+		// One loot piece is lost each round.
+		Assert.Equal(game.LootManager.Gold, game.LootManager.FloorLoot.Count);
+	}
+
+	[Fact]
+	public void HeroActionSpendsTheShogunsCharges()
+	{
+		var game = Engine.Start("Shogun");
+		var player = game.Player;
+		var position = player.Tile.Position;
+		Engine.OnlyEnemy(game, "Rock", 0, 4);
+		game.EnemyManager.SpawnEnemy(Engine.Asset<EnemyType>("EnemyType/Grunt"), game.Board[position.x, position.y + 1]);
+		game.EnemyManager.SpawnEnemy(Engine.Asset<EnemyType>("EnemyType/Grunt"), game.Board[4, 4]);
+		var charges = player.Charges;
+		player.PlayCard(Engine.HandCard(game, "ChessKing"), game.Board[position.x, position.y + 1]);
+		Assert.Equal(charges + 1, player.Charges);
+
+		player.ConsumeCharges();
+		Assert.True(Engine.RunUntil(() => player.Shields == 1, 2f));
+		Assert.Equal(0, player.Charges);
+	}
+
+	[Fact]
+	public void WinningAFloorOpensTheShopWhereAnUpgradeIsBoughtAndTheStairsLeadOn()
+	{
+		var game = Engine.Start();
+		var player = game.Player;
+		var gold = player.Gold;
+		WinFloor(game);
+		Assert.True(game.IsShop);
+		Assert.Equal(1, game.FloorIndex);
+		Assert.True(player.Gold > gold);
+		var items = game.Board.Tiles.Select(tile => tile.Unit).OfType<ShopItem>().ToList();
+		Assert.Single(items.OfType<LifeItem>());
+		Assert.NotEmpty(items.OfType<UpgradeItem>());
+
+		// Bought by moving onto it with a king that walks there.
+		var item = items.OfType<UpgradeItem>().OrderBy(i => i.Cost).First();
+		Assert.True(item.Cost <= player.Gold);
+		var king = Engine.HandCard(game, "ChessKing");
+		while (player.Tile != item.Tile)
+		{
+			var step = king.piece.PossibleMoves(game.Board, player.Tile.Position)
+				.OrderBy(p => Math.Max(Math.Abs(p.x - item.Tile.Position.x), Math.Abs(p.y - item.Tile.Position.y)))
+				.First(p => game.Board[p].Unit == null || game.Board[p].Unit == item);
+			player.PlayCard(king, game.Board[step]);
+		}
+		Assert.True(item.Card.HasUpgrade(item.Upgrade));
+		Assert.DoesNotContain(game.Board.Tiles, tile => tile.Unit == item);
+
+		TakeStairs(game);
+		Engine.WaitForTurn(game);
+		Assert.Equal(Game.GameState.Fighting, game.State);
+		Assert.Equal(1, game.FloorIndex);
+		Assert.Same(game.Board.FloorEntranceTile, player.Tile);
+		Assert.DoesNotContain(game.Board.Tiles, tile => tile.Unit is ShopItem);
+	}
+
+	[Fact]
+	public void ConqueringTheDungeonRecordsProgressAndThePortalEndsTheRun()
+	{
+		var folder = Engine.NewFolder();
+		var game = Engine.Start(saveFolder: folder);
+		var events = new List<string>();
+		game.ConqueredChain += (hero, chain) => events.Add($"conquered {chain}");
+		game.UnlockedChain += (hero, oldChain, newChain) => events.Add($"chain {oldChain}->{newChain}");
+		game.UnlockedCharacter += () => events.Add("hero");
+		game.SpawnedVictoryFloor += () => events.Add("victory floor");
+		game.WonGame += () => events.Add("won");
+
+		ConquerCrypt(game);
+		Assert.Equal(new[] { "conquered 0", "chain 0->1", "hero", "victory floor" }, events);
+		Assert.True(game.IsDungeonConquered(game.PlayerType, 0, game.Dungeon));
+		Assert.True(game.IsCharacterUnlocked("PlayerType/Ranger"));
+
+		var king = Engine.HandCard(game, "ChessKing");
+		game.Player.PlayCard(king, game.Board[2, 1]);
+		game.Player.PlayCard(king, game.Board.RunExitTile);
+		Assert.True(Engine.RunUntil(() => events.Contains("won")));
+		Assert.False(File.Exists(Path.Combine(folder, "run.json")));
+
+		// After a restart the conquest still counts.
+		game = Engine.Load(folder);
+		Assert.False(game.RunDataExists);
+		Assert.False(game.isFirstLaunch);
+		Assert.Equal(0, game.MaxChainConquered(Engine.Asset<PlayerType>("PlayerType/Pawnbarian")));
+		Assert.True(game.IsChainAvailable(1));
+	}
+
+	[Fact]
+	public void TheVictoryFloorsStairsLeadIntoTheGauntlet()
+	{
+		var game = Engine.Start();
+		var floors = new List<int>();
+		game.StartingFloor += (dungeon, floor, isGameStart) => floors.Add(floor);
+		ConquerCrypt(game);
+		TakeStairs(game);
+		Engine.WaitForTurn(game);
+		Assert.Equal(new[] { 1, 2, 3 }, floors);
+		Assert.Equal(Game.GameState.Fighting, game.State);
+		Assert.False(game.IsFloorNormal);
+		Assert.Empty(game.LootManager.FloorLoot);
+		Assert.Equal(1, Steamworks.SteamUserStats.Stats["gauntlet_Dungeon/Crypt"]);
+		Assert.True(game.RunDataExists);
+	}
+
+	[Fact]
+	public void LosingEndsTheRunAndDeletesItsSave()
+	{
+		var folder = Engine.NewFolder();
+		var game = Engine.Start(saveFolder: folder);
+		var lost = 0;
+		game.LostGame += () => lost++;
+		Engine.OnlyEnemy(game, "Rock", 0, 4);
+		// Blight on the player's square hits once per layer after the enemies' turn.
+		for (var i = 0; i < game.Player.Lives; i++) game.Player.Tile.AddBlight();
+		game.Player.SkipTurn();
+		Assert.True(Engine.RunUntil(() => game.State == Game.GameState.Losing));
+		Engine.Run(2f);
+		Assert.Equal(1, lost);
+		Assert.Equal(0, game.Player.Lives);
+		Assert.False(game.RunDataExists);
+		Assert.False(File.Exists(Path.Combine(folder, "run.json")));
+		Assert.True(File.Exists(Path.Combine(folder, "progress.json")));
+	}
+
+	[Fact]
+	public void TheTutorialAnnouncesItsStepsAndWaitsOnItsButton()
+	{
+		var game = Engine.Load();
+		game.DungeonId = "Dungeon/Tutorial";
+		var steps = new List<(string, bool)>();
+		var avoided = 0;
+		game.StartingGame += () =>
+		{
+			game.Tutorial.TutorialProgressed += (text, showButton) => steps.Add((text, showButton));
+			game.Player.AvoidedDeath += () => avoided++;
+		};
+		game.StartGame(false);
+		Engine.Run(5f);
+		Assert.Equal(new[] { ("Tutorial/Welcome", true) }, steps);
+		Assert.True(game.IsTutorialLocked);
+		// The run waits: no turn starts while the step waits for its button.
+		Assert.False(game.Player.IsAcceptingInput);
+		Assert.Equal(0, game.Player.TotalTurns);
+
+		game.IsTutorialLocked = false;
+		Engine.WaitForTurn(game);
+		Assert.Equal(("Tutorial/PlayCard", false), steps.Last());
+		// One card less on the first turn, and the attacked squares are forbidden.
+		Assert.Equal(2, game.Player.Hand.Count);
+		Assert.All(game.Board.Tiles, tile => Assert.Equal(tile.Damage > 0, tile.IsTutorialLocked));
+		Assert.Equal(10, game.Player.Gold);
+
+		// The hero survives a hit at one life.
+		for (var i = 0; i < 3; i++) game.Player.GetDamaged(Vector2Int.down);
+		Assert.Equal(1, game.Player.Lives);
+		Assert.Equal(1, avoided);
+
+		game.Player.SkipTurn();
+		Assert.Equal(2, game.Player.Moves);
+		PlayToEmptySquare(game);
+		PlayToEmptySquare(game);
+		Assert.True(Engine.RunUntil(() => game.IsTutorialLocked));
+		Assert.Equal(("Tutorial/EnemyTurn", true), steps.Last());
+		Assert.DoesNotContain(game.Board.Tiles, tile => tile.IsTutorialLocked);
+	}
+
+	[Fact]
+	public void EveryHeroStartsARunInEveryDungeonAndEveryRuleClassIsSomeEnemys()
+	{
+		foreach (var hero in Engine.Load().PlayerTypes.Select(type => type.name).ToList())
+		{
+			foreach (var dungeon in new[] { "Tutorial", "Crypt" })
+			{
+				var game = Engine.Load();
+				game.PlayerTypeId = "PlayerType/" + hero;
+				game.DungeonId = "Dungeon/" + dungeon;
+				game.StartGame(false);
+				// Each tutorial step's button is pressed at once.
+				Assert.True(Engine.RunUntil(() => !(game.IsTutorialLocked = false) && game.Player.IsAcceptingInput), $"{hero} in {dungeon}");
+				Engine.Run(1f);
+				Assert.NotEmpty(game.Player.Hand);
+			}
+		}
+
+		var data = Engine.Load();
+		Assert.Equal("Dungeon/Tutorial", data.Dungeons[0].Id);
+		Assert.Equal("PlayerType/Pawnbarian", data.PlayerTypes[0].Id);
+		Assert.NotNull(data.ward);
+		var enemyTypes = Resources.LoadAll<EnemyType>("EnemyType");
+		var used = enemyTypes.SelectMany(type => new object[] { type.AttackPattern, type.MovementPattern }
+			.Concat(type.MovementRules).Concat(type.OnMovingTraits).Concat(type.OnAttackedTraits).Concat(type.OnKilledTraits)
+			.Concat(type.OnCantripTraits).Concat(type.ImmunityTraits).Concat(type.OtherTraits))
+			.Where(asset => asset != null).Select(asset => asset.GetType()).ToHashSet();
+		var ruleClasses = typeof(Trait).Assembly.GetTypes().Where(type => !type.IsAbstract
+			&& (typeof(Trait).IsAssignableFrom(type) || typeof(TargetPattern).IsAssignableFrom(type) || typeof(UnitMovementRule).IsAssignableFrom(type)));
+		Assert.All(ruleClasses, type => Assert.Contains(type, used));
+	}
+}
