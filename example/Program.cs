@@ -25,6 +25,7 @@ public static class Program
 		Application.persistentDataPath = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "board-game-example");
 		Directory.CreateDirectory(Application.persistentDataPath);
 		Host.Logged += line => lines.Add(line);
+		Host.SceneLoading += LoadScene;
 		LoadScene();
 
 		Console.WriteLine(Help);
@@ -47,11 +48,12 @@ public static class Program
 		}
 	}
 
-	// The scene's root objects; a reload starts them anew, as the engine does between runs.
+	// The scene's root objects, built at the start and at each scene load.
 	static void LoadScene()
 	{
-		Host.Reset();
 		game = new GameObject("Game").AddComponent<Game>();
+		game.StartingGame += Bind;
+		runOver = false;
 		var localization = new GameObject("Localization");
 		localization.SetActive(false);
 		localization.AddComponent<LeanLocalization>();
@@ -83,10 +85,10 @@ public static class Program
 				if (inRun) return "a run is going on";
 				if (words[0] == "continue" && !game.RunDataExists) return "no saved run";
 				if (game.Dungeon == null || !game.GetAvailableDungeons().Contains(game.Dungeon)) return "choose an available dungeon";
-				if (player != null) LoadScene();
-				runOver = false;
-				game.StartingGame += Bind;
-				if (words[0] == "new") game.StartGame(false); else game.ContinueGame();
+				// After a run the game restarts: straight into a new run, or to the menu to continue.
+				if (player != null) game.Restart(words[0] == "new" ? RestartTarget.Dungeon : RestartTarget.MainMenu);
+				if (words[0] == "continue") game.ContinueGame();
+				else if (player == null) game.StartGame(false);
 				return null;
 			case "hero":
 				if (inRun) return "not during a run";
@@ -203,8 +205,10 @@ public static class Program
 			Console.WriteLine(row + "|");
 		}
 		Console.WriteLine("   " + string.Concat(Enumerable.Range(0, board.Width).Select(x => $"   {(char)('a' + x)}    ")));
-		var floor = game.FloorIndex < game.Dungeon.FloorCount ? $"{game.FloorIndex + 1}/{game.Dungeon.FloorCount}" : $"gauntlet {game.FloorIndex - game.Dungeon.FloorCount + 1}";
-		Console.WriteLine($"{game.Dungeon.name} floor {floor}, {(runOver ? "run won" : game.State.ToString())}{(game.IsShop ? " (shop)" : game.IsVictoryFloor ? " (victory floor)" : "")}");
+		// While shopping the floor index is already the next floor's.
+		var floor = game.FloorIndex < game.Dungeon.FloorCount ? $"floor {game.FloorIndex + 1}/{game.Dungeon.FloorCount}" : $"gauntlet floor {game.FloorIndex - game.Dungeon.FloorCount + 1}";
+		var place = game.IsShop ? $"shop before {floor}" : game.IsVictoryFloor ? "victory floor" : floor;
+		Console.WriteLine($"{game.Dungeon.name}, {place}, {(runOver ? "run won" : game.State.ToString())}");
 		Console.WriteLine($"lives {player.Lives}/{player.MaxLives}  shields {player.Shields}  moves {player.Moves}  gold {player.Gold}  charges {player.Charges}");
 		for (var i = 0; i < player.Hand.Count; i++)
 		{

@@ -9,6 +9,7 @@ namespace Pawnbarian
     using Pawnbarian.Presentation;
     using UnityEngine;
     using UnityEngine.InputSystem;
+    using UnityEngine.SceneManagement;
 
     /// <summary>
     /// The class the engine starts: it owns the services, the data, the saved progress and the
@@ -204,6 +205,20 @@ namespace Pawnbarian
             DungeonId = restarter.dungeonId;
             ChainLevel = restarter.chain;
             StartGame(false);
+        }
+
+        /// <summary>
+        /// Keeps the selections in the restarter, which outlives the reload, and reloads the
+        /// scene, so that the new Game and menus open on the target.
+        /// </summary>
+        public void Restart(RestartTarget target)
+        {
+            var restarter = GameRestarter.instance != null ? GameRestarter.instance : new GameObject(nameof(GameRestarter)).AddComponent<GameRestarter>();
+            restarter.restartTarget = target;
+            restarter.playerTypeId = PlayerTypeId;
+            restarter.dungeonId = DungeonId;
+            restarter.chain = ChainLevel;
+            SceneManager.LoadScene(0);
         }
 
         private void OnApplicationQuit()

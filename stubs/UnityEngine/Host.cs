@@ -61,6 +61,24 @@ namespace UnityEngine
 			Coroutine.Resume(true);
 		}
 
+		/// <summary>
+		/// The host builds the scene's objects again when a scene is loaded.
+		/// </summary>
+		public static event Action SceneLoading;
+
+		/// <summary>
+		/// A scene load: every root object goes but those kept by DontDestroyOnLoad, then the host
+		/// builds the scene.
+		/// </summary>
+		internal static void LoadScene()
+		{
+			foreach (var go in GameObject.all.Where(g => g.transform.parent == null && !g.keptOnLoad).ToArray())
+			{
+				Object.Destroy(go);
+			}
+			SceneLoading?.Invoke();
+		}
+
 		public static void Reset()
 		{
 			foreach (var go in GameObject.all.Where(g => g.transform.parent == null).ToArray())
@@ -265,5 +283,13 @@ namespace UnityEngine
 				}
 			}
 		}
+	}
+}
+
+namespace UnityEngine.SceneManagement
+{
+	public static class SceneManager
+	{
+		public static void LoadScene(int sceneBuildIndex) => Host.LoadScene();
 	}
 }

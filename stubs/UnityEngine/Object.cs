@@ -68,9 +68,11 @@ namespace UnityEngine
 
 		internal virtual void DestroyNow() => destroyed = true;
 
-		// There is one scene and no scene loading, so every object already outlives "loads".
 		public static void DontDestroyOnLoad(Object target)
 		{
+			var go = target is Component component ? component.gameObject : target as GameObject;
+			while (go.transform.parent != null) go = go.transform.parent.gameObject;
+			go.keptOnLoad = true;
 		}
 
 		public static T FindObjectOfType<T>() where T : Object =>
@@ -236,6 +238,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> all = new();
 		[NonSerialized] internal readonly List<Component> components = new();
 		internal bool active = true;
+		internal bool keptOnLoad;
 
 		public GameObject() : this("New Game Object")
 		{
