@@ -304,4 +304,31 @@ public class GameFlowTests
 			&& (typeof(Trait).IsAssignableFrom(type) || typeof(TargetPattern).IsAssignableFrom(type) || typeof(UnitMovementRule).IsAssignableFrom(type)));
 		Assert.All(ruleClasses, type => Assert.Contains(type, used));
 	}
+
+	[Fact]
+	public void RestartingIntoTheDungeonStartsTheRestartersRunAtOnce()
+	{
+		var game = Engine.Load();
+		Game reloaded = null;
+		void Reload() => reloaded = new GameObject("Game").AddComponent<Game>();
+		Host.SceneLoading += Reload;
+		try
+		{
+			game.PlayerTypeId = "PlayerType/Ranger";
+			game.DungeonId = "Dungeon/Crypt";
+			game.ChainLevel = 2;
+			game.Restart(RestartTarget.Dungeon);
+			Assert.True(game == null);
+			Assert.True(Engine.RunUntil(() => reloaded.Player != null, 1f));
+			Engine.WaitForTurn(reloaded);
+			Assert.Equal("PlayerType/Ranger", reloaded.Player.Type.Id);
+			Assert.Equal("Dungeon/Crypt", reloaded.DungeonId);
+			Assert.Equal(2, reloaded.ChainLevel);
+			Assert.Equal(RestartTarget.Dungeon, GameRestarter.instance.restartTarget);
+		}
+		finally
+		{
+			Host.SceneLoading -= Reload;
+		}
+	}
 }
