@@ -346,7 +346,6 @@ namespace Pawnbarian
                 Player.Move(Board.FloorEntranceTile);
             }
 
-            Player.ResetDeck();
             Player.Deck.Shuffle(GameplayRandom);
             Player.ResetCharges();
             var floor = Dungeon.GetFloor(FloorIndex);
@@ -373,6 +372,8 @@ namespace Pawnbarian
             }
 
             StoppedAllowingExtraActions?.Invoke(false);
+            // The whole decklist is back in the deck for the shop, which offers upgrades from it.
+            Player.ResetDeck();
             yield return LootManager.GatherLoot();
             State = GameState.Shopping;
             EnemyManager.ClearObstacles();

@@ -139,7 +139,8 @@ public class GameFlowTests
 		Assert.True(player.Gold > gold);
 		var items = game.Board.Tiles.Select(tile => tile.Unit).OfType<ShopItem>().ToList();
 		Assert.Single(items.OfType<LifeItem>());
-		Assert.NotEmpty(items.OfType<UpgradeItem>());
+		// Every card of the decklist can be offered an upgrade, five at most.
+		Assert.Equal(5, items.OfType<UpgradeItem>().Count());
 
 		// Bought by moving onto it with a king that walks there.
 		var item = items.OfType<UpgradeItem>().OrderBy(i => i.Cost).First();
