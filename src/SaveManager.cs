@@ -148,10 +148,10 @@ namespace Pawnbarian
             }
 
             // The timestamp has minute resolution, so two backups in the same minute share a name,
-            // and File.Copy throws because it does not overwrite.
+            // and the later one replaces the earlier.
             var timestamp = System.DateTime.UtcNow.ToString("yyMMddHHmm");
 
-            File.Copy(runPath, $"{runPath}.{timestamp}.bak");
+            File.Copy(runPath, $"{runPath}.{timestamp}.bak", true);
         }
     }
 }

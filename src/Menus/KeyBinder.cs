@@ -96,6 +96,7 @@ namespace Pawnbarian.Menus
             {
                 Debug.Log("Binding applied: " + overrideBindingPath);
                 game.Settings.StoreKeyBinding(inputAction.action, overrideBindingPath);
+                game.Settings.ChangeKeyBinding(inputAction.action, overrideBindingPath);
                 UpdateKeyNameText(inputAction.action, overrideBindingPath);
                 // LoseFocus cancels and disposes the finished operation and clears the highlight.
                 LoseFocus();
