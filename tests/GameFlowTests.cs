@@ -110,21 +110,22 @@ public class GameFlowTests
 	}
 
 	[Fact]
-	public void HeroActionSpendsTheShogunsCharges()
+	public void HeroActionSpendsTheShogunsChargesAndTheTurnGoesOn()
 	{
 		var game = Engine.Start("Shogun");
 		var player = game.Player;
-		var position = player.Tile.Position;
-		Engine.OnlyEnemy(game, "Rock", 0, 4);
-		game.EnemyManager.SpawnEnemy(Engine.Asset<EnemyType>("EnemyType/Grunt"), game.Board[position.x, position.y + 1]);
-		game.EnemyManager.SpawnEnemy(Engine.Asset<EnemyType>("EnemyType/Grunt"), game.Board[4, 4]);
-		var charges = player.Charges;
-		player.PlayCard(Engine.HandCard(game, "ChessKing"), game.Board[position.x, position.y + 1]);
-		Assert.Equal(charges + 1, player.Charges);
+		// Each kill of the floor's three enemies is a charge.
+		Engine.OnlyEnemy(game, "Grunt", 4, 4);
+		Assert.Equal(3, player.Charges);
 
 		player.ConsumeCharges();
-		Assert.True(Engine.RunUntil(() => player.Shields == 1, 2f));
+		Assert.False(player.IsAcceptingInput);
+		Assert.True(Engine.RunUntil(() => player.IsAcceptingInput && !game.IsProcessingMidTurnTriggers, 3f));
 		Assert.Equal(0, player.Charges);
+		Assert.Equal(1, player.Shields);
+		// Three charges reach the cantrip: no move is spent.
+		Assert.Equal(2, player.Moves);
+		Assert.Equal(1, player.TotalTurns);
 	}
 
 	[Fact]
@@ -267,6 +268,8 @@ public class GameFlowTests
 
 		game.Player.SkipTurn();
 		Assert.Equal(2, game.Player.Moves);
+		// Kings, which always have a free square and give no cantrip, spend both moves.
+		foreach (var card in game.Player.Hand) card.piece = Engine.Asset<Piece>("Piece/ChessKing");
 		PlayToEmptySquare(game);
 		PlayToEmptySquare(game);
 		Assert.True(Engine.RunUntil(() => game.IsTutorialLocked));

@@ -1324,6 +1324,12 @@ namespace Pawnbarian.Core
             
             yield return CachedWaits.WaitForSeconds(0.1f);
             
+            // Input reopens once the burst is over, while moves are left.
+            if (Moves > 0)
+            {
+                StartAcceptingInput();
+            }
+            
             game.QueueMidTurnTrigger(ProcessGraspMove());
             game.StartCoroutine(game.ProcessMidTurnTriggers(false));
             
