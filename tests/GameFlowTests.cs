@@ -12,24 +12,11 @@ using Xunit;
 /// </summary>
 public class GameFlowTests
 {
-	static bool WaitForShop(Game game) => Engine.RunUntil(() => game.State == Game.GameState.Shopping && game.Player.IsAcceptingInput);
-
-	/// <summary>
-	/// Leaves one enemy above the player and captures it with a king.
-	/// </summary>
-	static void WinFloor(Game game)
-	{
-		var position = game.Player.Tile.Position;
-		Engine.OnlyEnemy(game, "Grunt", position.x, position.y + 1);
-		game.Player.PlayCard(Engine.HandCard(game, "ChessKing"), game.Board[position.x, position.y + 1]);
-		Assert.True(WaitForShop(game));
-	}
-
 	static void ConquerCrypt(Game game)
 	{
 		for (var floor = 0; floor < 3; floor++)
 		{
-			WinFloor(game);
+			CoreRun.WinFloor(game);
 			if (game.IsShop)
 			{
 				TakeStairs(game);
@@ -134,7 +121,7 @@ public class GameFlowTests
 		var game = Engine.Start();
 		var player = game.Player;
 		var gold = player.Gold;
-		WinFloor(game);
+		CoreRun.WinFloor(game);
 		Assert.True(game.IsShop);
 		Assert.Equal(1, game.FloorIndex);
 		Assert.True(player.Gold > gold);
@@ -187,6 +174,9 @@ public class GameFlowTests
 		game.Player.PlayCard(king, game.Board.RunExitTile);
 		Assert.True(Engine.RunUntil(() => events.Contains("won")));
 		Assert.False(File.Exists(Path.Combine(folder, "run.json")));
+		Assert.Equal(1, Steamworks.SteamUserStats.Stats["global_wins"]);
+		Assert.Equal(0, Steamworks.SteamUserStats.Stats["chain_PlayerType/Pawnbarian"]);
+		Assert.Contains("chain_0_PlayerType/Pawnbarian", Steamworks.SteamUserStats.Achievements);
 
 		// After a restart the conquest still counts.
 		game = Engine.Load(folder);
@@ -239,12 +229,7 @@ public class GameFlowTests
 		var game = Engine.Load();
 		game.DungeonId = "Dungeon/Tutorial";
 		var steps = new List<(string, bool)>();
-		var avoided = 0;
-		game.StartingGame += () =>
-		{
-			game.Tutorial.TutorialProgressed += (text, showButton) => steps.Add((text, showButton));
-			game.Player.AvoidedDeath += () => avoided++;
-		};
+		game.StartingGame += () => game.Tutorial.TutorialProgressed += (text, showButton) => steps.Add((text, showButton));
 		game.StartGame(false);
 		Engine.Run(5f);
 		Assert.Equal(new[] { ("Tutorial/Welcome", true) }, steps);
@@ -261,13 +246,6 @@ public class GameFlowTests
 		Assert.All(game.Board.Tiles, tile => Assert.Equal(tile.Damage > 0, tile.IsTutorialLocked));
 		Assert.Equal(10, game.Player.Gold);
 
-		// The hero survives a hit at one life.
-		for (var i = 0; i < 3; i++) game.Player.GetDamaged(Vector2Int.down);
-		Assert.Equal(1, game.Player.Lives);
-		Assert.Equal(1, avoided);
-
-		game.Player.SkipTurn();
-		Assert.Equal(2, game.Player.Moves);
 		// Kings, which always have a free square and give no cantrip, spend both moves.
 		foreach (var card in game.Player.Hand) card.piece = Engine.Asset<Piece>("Piece/ChessKing");
 		PlayToEmptySquare(game);

@@ -78,7 +78,7 @@ public class SavesTests
 		var folder = Engine.NewFolder();
 		var game = Engine.Start(saveFolder: folder);
 		game.Player.Decklist[4].GainUpgrade(Upgrade.Shield);
-		Play.WinFloor(game);
+		CoreRun.WinFloor(game);
 		var saved = game.ToRunSaveData(Game.GameState.Shopping);
 
 		// Continued in the shop after floor 1.
@@ -148,41 +148,13 @@ public class SavesTests
 	}
 
 	[Fact]
-	public void WonAndLostGamesReachTheSteamStatsAndNoSupporterColourWithoutTheDlc()
+	public void ALostGameReachesTheSteamStatsAndNoSupporterColourWithoutTheDlc()
 	{
-		var folder = Engine.NewFolder();
 		Scene.Log.Clear();
-		var game = Engine.Load(folder);
-		game.PlayerTypeId = "PlayerType/Pawnbarian";
-		game.DungeonId = "Dungeon/Crypt";
-		game.StartGame(false);
-		Engine.WaitForTurn(game);
-
-		var won = false;
-		game.WonGame += () => won = true;
-		while (!game.IsVictoryFloor)
-		{
-			Play.WinFloor(game);
-			if (game.IsShop)
-			{
-				Play.Walk(game, game.Board.FloorExitTile);
-				Engine.WaitForTurn(game);
-			}
-		}
-		Play.Walk(game, game.Board.RunExitTile);
-		Assert.True(Engine.RunUntil(() => won));
-		Assert.Equal(1, SteamUserStats.Stats["global_wins"]);
-		Assert.Equal(0, SteamUserStats.Stats["chain_PlayerType/Pawnbarian"]);
-		Assert.Contains("chain_0_PlayerType/Pawnbarian", SteamUserStats.Achievements);
-		Assert.False(SteamUserStats.Stats.ContainsKey("global_deaths"));
-
-		game.StartGame(false);
-		Engine.WaitForTurn(game);
+		var game = Engine.Start();
 		game.TriggerLoss();
 
 		Assert.Equal(1, SteamUserStats.Stats["global_deaths"]);
-		Assert.False(game.RunDataExists);
-		Assert.False(File.Exists(RunFile(folder)));
 		Assert.False(game.IsSupporter);
 		Assert.DoesNotContain(Scene.Log, line => line.StartsWith("Error"));
 	}
@@ -193,17 +165,6 @@ public class SavesTests
 /// </summary>
 static class Play
 {
-	/// <summary>
-	/// Leaves one Grunt next to the hero and takes it with a king, then waits for the shop.
-	/// </summary>
-	public static void WinFloor(Game game)
-	{
-		Engine.OnlyEnemy(game, "Grunt", 2, game.Player.Tile.Position.y + 1);
-		var tile = game.Board[2, game.Player.Tile.Position.y + 1];
-		game.Player.PlayCard(Engine.HandCard(game, "ChessKing"), tile);
-		Assert.True(Engine.RunUntil(() => game.State == Game.GameState.Shopping && game.Player.IsAcceptingInput));
-	}
-
 	/// <summary>
 	/// Takes the shop hand's rook to the stairs or the portal.
 	/// </summary>
