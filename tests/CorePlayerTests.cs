@@ -19,7 +19,7 @@ public class CorePlayerTests
 		CoreRun.Play(game, "ChessKing", 2, 2);
 		Assert.Null(game.Board[2, 1].Unit);
 		Assert.Equal(1, game.Board[2, 1].Blights);
-		CoreRun.NextTurn(game);
+		Engine.WaitForTurn(game);
 		CoreRun.Play(game, "ChessKing", 3, 3);
 		Assert.Same(game.Player, game.Board[2, 2].Unit);
 		Assert.Null(game.Board[3, 3].Unit);
@@ -38,7 +38,7 @@ public class CorePlayerTests
 		CoreRun.Play(game, "ChessKing", 2, 2);
 		Assert.Same(game.Player, game.Board[2, 1].Unit);
 		Assert.Null(game.Board[2, 2].Unit);
-		CoreRun.NextTurn(game);
+		Engine.WaitForTurn(game);
 		CoreRun.Play(game, "ChessKing", 2, 2);
 		Assert.Same(game.Player, game.Board[2, 2].Unit);
 	}
@@ -108,7 +108,7 @@ public class CorePlayerTests
 			CoreRun.Settle(game);
 			var burst = $"{player.Charges} charges, {player.Shields} shields, {2 - player.Moves} moves spent, left: {CoreRun.Sq(CoreRun.Enemies(game, "Grunt").Select(enemy => enemy.Tile))}";
 			player.SkipTurn();
-			CoreRun.NextTurn(game);
+			Engine.WaitForTurn(game);
 			return burst;
 		}
 		// Kills made by the burst give no charge back.
@@ -154,14 +154,14 @@ public class CorePlayerTests
 	[Fact]
 	public void TheTutorialNeverKillsAndRefusesToSkipOnItsFirstFloor()
 	{
-		var game = CoreRun.StartTutorial();
+		var game = Engine.Start(dungeon: "Tutorial");
 		game.Player.SkipTurn();
 		Assert.Equal(2, game.Player.Moves);
 		Engine.OnlyEnemy(game, "Blightsack", 0, 4);
 		CoreRun.Play(game, "ChessKing", 2, 1);
 		for (var i = 0; i < 4; i++) game.Board[2, 0].AddBlight();
 		CoreRun.Play(game, "ChessKing", 2, 0);
-		CoreRun.NextTurn(game);
+		Engine.WaitForTurn(game);
 		Assert.Equal(Game.GameState.Fighting, game.State);
 		Assert.Equal(1, game.Player.Lives);
 		Assert.Equal(4, game.Player.TotalDamageTaken);

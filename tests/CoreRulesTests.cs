@@ -11,42 +11,10 @@ using Xunit;
 /// </summary>
 static class CoreRun
 {
-	public static Game Begin(string hero = "Pawnbarian", string dungeon = "Crypt", int chain = 0)
-	{
-		var game = Engine.Load();
-		game.PlayerTypeId = "PlayerType/" + hero;
-		game.DungeonId = "Dungeon/" + dungeon;
-		game.ChainLevel = chain;
-		return game;
-	}
-
-	public static Game StartTutorial()
-	{
-		var game = Begin(dungeon: "Tutorial");
-		game.StartGame(false);
-		NextTurn(game);
-		return game;
-	}
-
-	/// <summary>
-	/// Runs frames until a fighting turn takes input (or the run is lost), pressing the
-	/// tutorial's button whenever a step waits for it.
-	/// </summary>
-	public static void NextTurn(Game game)
-	{
-		Assert.True(Engine.RunUntil(() =>
-		{
-			game.IsTutorialLocked = false;
-			return game.State == Game.GameState.Fighting && game.Player.IsAcceptingInput && !game.IsProcessingMidTurnTriggers
-				|| game.State == Game.GameState.Losing;
-		}));
-		Engine.Run(1f);
-	}
-
 	public static void Skip(Game game)
 	{
 		game.Player.SkipTurn();
-		NextTurn(game);
+		Engine.WaitForTurn(game);
 	}
 
 	public static Enemy Spawn(Game game, string type, int x, int y) =>
@@ -116,7 +84,7 @@ static class CoreRun
 	public static void TakeStairs(Game game)
 	{
 		WalkTo(game, game.Board.FloorExitTile.Position);
-		NextTurn(game);
+		Engine.WaitForTurn(game);
 	}
 
 	/// <summary>
@@ -193,7 +161,7 @@ public class CoreRulesTests
 	[Fact]
 	public void BlightHitsTheHeroOncePerLayerButNotOnTheFirstRound()
 	{
-		var game = CoreRun.Begin();
+		var game = Engine.Begin();
 		game.StartGame(false);
 		game.Board.FloorEntranceTile.AddBlight();
 		game.Board.FloorEntranceTile.AddBlight();

@@ -70,7 +70,7 @@ public class CoreShopLootTests
 	[Fact]
 	public void TheTutorialFloorHoldsTenGoldAndOneCrystal()
 	{
-		var game = CoreRun.StartTutorial();
+		var game = Engine.Start(dungeon: "Tutorial");
 		Assert.Equal(10, game.LootManager.Gold);
 		Assert.Equal("GGGGGGGGGGC", LootString(game));
 	}
@@ -80,7 +80,7 @@ public class CoreShopLootTests
 	{
 		foreach (var (extraMana, gold) in new[] { (6f, 13), (-40f, 3) })
 		{
-			var game = CoreRun.Begin();
+			var game = Engine.Begin();
 			game.Dungeon.GetFloor(0).extraMana = extraMana;
 			game.StartGame(false);
 			Engine.WaitForTurn(game);

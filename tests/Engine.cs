@@ -43,26 +43,40 @@ static class Engine
 	public static void Run(float seconds) => RunUntil(() => false, seconds);
 
 	/// <summary>
-	/// Starts a new run as the select screens choose it, and waits for the player's first turn.
+	/// A new scene with the hero, dungeon and chain chosen as the select screens choose them.
 	/// </summary>
-	public static Game Start(string hero = "Pawnbarian", string dungeon = "Crypt", int chain = 0, string saveFolder = null)
+	public static Game Begin(string hero = "Pawnbarian", string dungeon = "Crypt", int chain = 0, string saveFolder = null)
 	{
 		var game = Load(saveFolder);
 		game.PlayerTypeId = "PlayerType/" + hero;
 		game.DungeonId = "Dungeon/" + dungeon;
 		game.ChainLevel = chain;
+		return game;
+	}
+
+	/// <summary>
+	/// Starts a new run and waits for the player's first turn.
+	/// </summary>
+	public static Game Start(string hero = "Pawnbarian", string dungeon = "Crypt", int chain = 0, string saveFolder = null)
+	{
+		var game = Begin(hero, dungeon, chain, saveFolder);
 		game.StartGame(false);
 		WaitForTurn(game);
 		return game;
 	}
 
 	/// <summary>
-	/// Waits until the player can play: input open, moves gained and the hand drawn.
+	/// Waits until the player can play (input open, moves gained and the hand drawn) or the run
+	/// is lost, pressing the tutorial's button whenever a step waits for it.
 	/// </summary>
 	public static void WaitForTurn(Game game)
 	{
-		Assert.True(RunUntil(() => game.State == Game.GameState.Fighting && game.Player.IsAcceptingInput && !game.IsProcessingMidTurnTriggers && game.Player.Hand.Count > 0
-			|| game.State == Game.GameState.Losing));
+		Assert.True(RunUntil(() =>
+		{
+			game.IsTutorialLocked = false;
+			return game.State == Game.GameState.Fighting && game.Player.IsAcceptingInput && !game.IsProcessingMidTurnTriggers && game.Player.Hand.Count > 0
+				|| game.State == Game.GameState.Losing;
+		}));
 		Run(1f);
 	}
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -19,8 +18,7 @@ public class GameFlowTests
 			CoreRun.WinFloor(game);
 			if (game.IsShop)
 			{
-				TakeStairs(game);
-				Engine.WaitForTurn(game);
+				CoreRun.TakeStairs(game);
 			}
 		}
 		Assert.True(game.IsVictoryFloor);
@@ -35,12 +33,6 @@ public class GameFlowTests
 			.SelectMany(c => c.piece.PossibleMoves(game.Board, game.Player.Tile.Position).Select(p => (c, p)))
 			.First(move => game.Board[move.p].Unit == null);
 		game.Player.PlayCard(card, game.Board[square]);
-	}
-
-	static void TakeStairs(Game game)
-	{
-		var rook = Engine.HandCard(game, "ChessRook");
-		game.Player.PlayCard(rook, game.Board.FloorExitTile);
 	}
 
 	[Fact]
@@ -133,19 +125,11 @@ public class GameFlowTests
 		// Bought by moving onto it with a king that walks there.
 		var item = items.OfType<UpgradeItem>().OrderBy(i => i.Cost).First();
 		Assert.True(item.Cost <= player.Gold);
-		var king = Engine.HandCard(game, "ChessKing");
-		while (player.Tile != item.Tile)
-		{
-			var step = king.piece.PossibleMoves(game.Board, player.Tile.Position)
-				.OrderBy(p => Math.Max(Math.Abs(p.x - item.Tile.Position.x), Math.Abs(p.y - item.Tile.Position.y)))
-				.First(p => game.Board[p].Unit == null || game.Board[p].Unit == item);
-			player.PlayCard(king, game.Board[step]);
-		}
+		CoreRun.WalkTo(game, item.Tile.Position);
 		Assert.True(item.Card.HasUpgrade(item.Upgrade));
 		Assert.DoesNotContain(game.Board.Tiles, tile => tile.Unit == item);
 
-		TakeStairs(game);
-		Engine.WaitForTurn(game);
+		CoreRun.TakeStairs(game);
 		Assert.Equal(Game.GameState.Fighting, game.State);
 		Assert.Equal(1, game.FloorIndex);
 		Assert.Same(game.Board.FloorEntranceTile, player.Tile);
@@ -169,9 +153,7 @@ public class GameFlowTests
 		Assert.True(game.IsDungeonConquered(game.PlayerType, 0, game.Dungeon));
 		Assert.True(game.IsCharacterUnlocked("PlayerType/Ranger"));
 
-		var king = Engine.HandCard(game, "ChessKing");
-		game.Player.PlayCard(king, game.Board[2, 1]);
-		game.Player.PlayCard(king, game.Board.RunExitTile);
+		CoreRun.WalkTo(game, game.Board.RunExitTile.Position);
 		Assert.True(Engine.RunUntil(() => events.Contains("won")));
 		Assert.False(File.Exists(Path.Combine(folder, "run.json")));
 		Assert.Equal(1, Steamworks.SteamUserStats.Stats["global_wins"]);
@@ -193,8 +175,7 @@ public class GameFlowTests
 		var floors = new List<int>();
 		game.StartingFloor += (dungeon, floor, isGameStart) => floors.Add(floor);
 		ConquerCrypt(game);
-		TakeStairs(game);
-		Engine.WaitForTurn(game);
+		CoreRun.TakeStairs(game);
 		Assert.Equal(new[] { 1, 2, 3 }, floors);
 		Assert.Equal(Game.GameState.Fighting, game.State);
 		Assert.False(game.IsFloorNormal);
@@ -226,8 +207,7 @@ public class GameFlowTests
 	[Fact]
 	public void TheTutorialAnnouncesItsStepsAndWaitsOnItsButton()
 	{
-		var game = Engine.Load();
-		game.DungeonId = "Dungeon/Tutorial";
+		var game = Engine.Begin(dungeon: "Tutorial");
 		var steps = new List<(string, bool)>();
 		game.StartingGame += () => game.Tutorial.TutorialProgressed += (text, showButton) => steps.Add((text, showButton));
 		game.StartGame(false);
@@ -262,14 +242,8 @@ public class GameFlowTests
 		{
 			foreach (var dungeon in new[] { "Tutorial", "Crypt" })
 			{
-				var game = Engine.Load();
-				game.PlayerTypeId = "PlayerType/" + hero;
-				game.DungeonId = "Dungeon/" + dungeon;
-				game.StartGame(false);
-				// Each tutorial step's button is pressed at once.
-				Assert.True(Engine.RunUntil(() => !(game.IsTutorialLocked = false) && game.Player.IsAcceptingInput), $"{hero} in {dungeon}");
-				Engine.Run(1f);
-				Assert.NotEmpty(game.Player.Hand);
+				var game = Engine.Start(hero, dungeon);
+				Assert.True(game.Player.IsAcceptingInput, $"{hero} in {dungeon}");
 			}
 		}
 
@@ -290,15 +264,12 @@ public class GameFlowTests
 	[Fact]
 	public void RestartingIntoTheDungeonStartsTheRestartersRunAtOnce()
 	{
-		var game = Engine.Load();
+		var game = Engine.Begin("Ranger", chain: 2);
 		Game reloaded = null;
 		void Reload() => reloaded = new GameObject("Game").AddComponent<Game>();
 		Host.SceneLoading += Reload;
 		try
 		{
-			game.PlayerTypeId = "PlayerType/Ranger";
-			game.DungeonId = "Dungeon/Crypt";
-			game.ChainLevel = 2;
 			game.Restart(RestartTarget.Dungeon);
 			Assert.True(game == null);
 			Assert.True(Engine.RunUntil(() => reloaded.Player != null, 1f));

@@ -91,8 +91,7 @@ public class SavesTests
 
 		// Continued on floor 2, which replays as it first did.
 		game.Player.GetDamaged(Vector2Int.zero);
-		Play.Walk(game, game.Board.FloorExitTile);
-		Engine.WaitForTurn(game);
+		CoreRun.TakeStairs(game);
 		var hand = game.Player.Hand.Select(card => card.piece.name).ToList();
 		saved = game.ToRunSaveData(Game.GameState.Fighting);
 		game = Engine.Load(folder);
@@ -157,19 +156,5 @@ public class SavesTests
 		Assert.Equal(1, SteamUserStats.Stats["global_deaths"]);
 		Assert.False(game.IsSupporter);
 		Assert.DoesNotContain(Scene.Log, line => line.StartsWith("Error"));
-	}
-}
-
-/// <summary>
-/// A player's moves through a floor and a shop.
-/// </summary>
-static class Play
-{
-	/// <summary>
-	/// Takes the shop hand's rook to the stairs or the portal.
-	/// </summary>
-	public static void Walk(Game game, Tile tile)
-	{
-		game.Player.PlayCard(game.Player.Hand.First(card => card.piece.name == "ChessRook"), tile);
 	}
 }
