@@ -352,8 +352,7 @@ namespace Pawnbarian
             EnemyManager.SpawnFloorEnemies(floor);
             LootManager.SpawnFloorLoot(floor, FloorIndex);
             StartedFloor?.Invoke();
-            saveManager.SaveRun(State);
-            RunData = ToRunSaveData(State);
+            SaveRun();
             yield return WaitForTutorial();
             StartedAllowingExtraActions?.Invoke(isGameStart);
 
@@ -392,8 +391,7 @@ namespace Pawnbarian
                 ConquerDungeon();
             }
             StartingShopping?.Invoke();
-            saveManager.SaveRun(State);
-            RunData = ToRunSaveData(State);
+            SaveRun();
             yield return WaitForTutorial();
             if (IsShop)
             {
@@ -409,6 +407,15 @@ namespace Pawnbarian
             yield return Player.ProcessShopping();
             ShopManager.ClearItems();
             FinishedShopping?.Invoke();
+        }
+
+        /// <summary>
+        /// Saves the run as it stands, and keeps it as the run a menu would offer to continue.
+        /// </summary>
+        private void SaveRun()
+        {
+            saveManager.SaveRun(State);
+            RunData = ToRunSaveData(State);
         }
 
         private IEnumerator WaitForTutorial()
