@@ -176,6 +176,8 @@ namespace Pawnbarian
             Settings.LoadKeys();
 
             iap = new IAP();
+            // One board for the scene: the settings screen toggles its notation before a run.
+            Board = new Board(this, 5, 5);
 
             // Heroes unlock in the order of their asset names, and the tutorial comes first.
             PlayerTypes = Resources.LoadAll<PlayerType>(nameof(PlayerType)).ToList();
@@ -221,6 +223,14 @@ namespace Pawnbarian
             SceneManager.LoadScene(0);
         }
 
+        /// <summary>
+        /// A reloaded scene's actions would still run the destroyed views' handlers.
+        /// </summary>
+        private void OnDestroy()
+        {
+            inputActions.Disable();
+        }
+
         private void OnApplicationQuit()
         {
             Quitting?.Invoke();
@@ -251,7 +261,6 @@ namespace Pawnbarian
 
             State = GameState.Fighting;
             GameplayRandom = new System.Random(seed);
-            Board = new Board(this, 5, 5);
             Player = new Player(this, PlayerType, RunData);
             EnemyManager = new EnemyManager(this);
             ShopManager = new ShopManager(this);
@@ -532,7 +541,8 @@ namespace Pawnbarian
                 floorIndex = FloorIndex,
                 seed = seed,
                 state = state,
-                gold = Player.Gold,
+                // Coins still flying to the loot bar are the player's too.
+                gold = Player.Gold + LootManager.VirtualGold,
                 lives = Player.Lives,
                 maxLives = Player.MaxLives,
                 totalKills = Player.TotalKills,

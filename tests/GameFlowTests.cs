@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Pawnbarian;
 using Pawnbarian.Core;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>
@@ -244,6 +246,8 @@ public class GameFlowTests
 			{
 				var game = Engine.Start(hero, dungeon);
 				Assert.True(game.Player.IsAcceptingInput, $"{hero} in {dungeon}");
+				// The hero's view plays this sound when the hero is hurt.
+				Assert.Equal(Guid.Empty, new Guid(game.Player.Type.SfxDamage));
 			}
 		}
 
@@ -265,6 +269,8 @@ public class GameFlowTests
 	public void RestartingIntoTheDungeonStartsTheRestartersRunAtOnce()
 	{
 		var game = Engine.Begin("Ranger", chain: 2);
+		var oldTurnsEnded = 0;
+		game.inputActions.Main.EndTurn.performed += _ => oldTurnsEnded++;
 		Game reloaded = null;
 		void Reload() => reloaded = new GameObject("Game").AddComponent<Game>();
 		Host.SceneLoading += Reload;
@@ -278,6 +284,9 @@ public class GameFlowTests
 			Assert.Equal("Dungeon/Crypt", reloaded.DungeonId);
 			Assert.Equal(2, reloaded.ChainLevel);
 			Assert.Equal(RestartTarget.Dungeon, GameRestarter.instance.restartTarget);
+			// The destroyed scene's handlers no longer run on a key press.
+			InputSystem.Press("<Keyboard>/space");
+			Assert.Equal(0, oldTurnsEnded);
 		}
 		finally
 		{

@@ -62,6 +62,23 @@ public class OptionsTests : IDisposable
 		Assert.Equal((true, false), (settings.ShowSquareNotation, settings.ShowGamepadHints));
 	}
 
+	[Fact]
+	public void TheSquareNotationToggledBeforeARunReachesTheBoardThatTheRunPlaysOn()
+	{
+		var game = Engine.Load();
+		var board = game.Board;
+		var toggles = 0;
+		board.SquareNotationToggled += () => toggles++;
+		var go = new GameObject("Settings");
+		go.SetActive(false);
+		var label = go.AddComponent<TextMeshProUGUI>();
+		Scene.Add<SettingsScreen>(go, ("game", game), ("squareNotationLabel", label)).NextSquareNotation();
+
+		Assert.Equal((true, 1, "Settings/Yes"), (game.Settings.ShowSquareNotation, toggles, label.text));
+		game.StartGame(false);
+		Assert.Same(board, game.Board);
+	}
+
 	[Theory]
 	[InlineData("VSync1", 1, 1)]
 	[InlineData("VSync2", 2, 2)]

@@ -1,5 +1,7 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Pawnbarian;
 using Pawnbarian.Core;
 using Steamworks;
@@ -78,7 +80,17 @@ public class SavesTests
 		var folder = Engine.NewFolder();
 		var game = Engine.Start(saveFolder: folder);
 		game.Player.Decklist[4].GainUpgrade(Upgrade.Shield);
+		// As the loot bar does: each gathered coin is credited when its flight ends, after the save.
+		var loot = game.LootManager;
+		typeof(LootManager).GetField(nameof(LootManager.GatheredPiece), BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loot, null);
+		IEnumerator Land(LootPiece piece)
+		{
+			yield return new WaitForSeconds(0.5f);
+			loot.Gain(piece);
+		}
+		loot.GatheredPiece += piece => game.StartCoroutine(Land(piece));
 		CoreRun.WinFloor(game);
+		Assert.Equal(0, loot.VirtualGold);
 		var saved = game.ToRunSaveData(Game.GameState.Shopping);
 
 		// Continued in the shop after floor 1.
