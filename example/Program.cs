@@ -18,6 +18,8 @@ public static class Program
 	static readonly List<string> lines = new List<string>();
 	static bool runOver;
 
+	static bool InRun => game.Player != null && !runOver && game.State != Game.GameState.Losing;
+
 	public static void Main(string[] args)
 	{
 		Application.dataPath = AppContext.BaseDirectory;
@@ -72,7 +74,7 @@ public static class Program
 	static string Run(string[] words)
 	{
 		var player = game.Player;
-		var inRun = player != null && !runOver && game.State != Game.GameState.Losing;
+		var inRun = InRun;
 		switch (words[0])
 		{
 			case "help":
@@ -192,7 +194,8 @@ public static class Program
 		foreach (var line in lines) Console.WriteLine(line);
 		lines.Clear();
 		var player = game.Player;
-		if (player == null || Host.QuitRequested)
+		// Once a run is over, its board gives way to the menu's choices.
+		if (!InRun || Host.QuitRequested)
 		{
 			PrintMenu();
 			return;
@@ -205,19 +208,27 @@ public static class Program
 			Console.WriteLine(row + "|");
 		}
 		Console.WriteLine("   " + string.Concat(Enumerable.Range(0, board.Width).Select(x => $"   {(char)('a' + x)}    ")));
+		// The items on sale, top row first: what each costs, and the card an upgrade goes to.
+		foreach (var item in board.Tiles.Select(tile => tile.Unit).OfType<ShopItem>().OrderByDescending(item => item.Tile.Position.y).ThenBy(item => item.Tile.Position.x))
+		{
+			var price = $"{item.Cost} {(item.Unit == CostUnit.Gold ? "gold" : "lives")}";
+			Console.WriteLine($"{Square(item.Tile.Position)}: " + (item is UpgradeItem upgrade ? $"{upgrade.Upgrade} {price} -> {upgrade.Card.piece.name}" : $"Life {price}"));
+		}
 		// While shopping the floor index is already the next floor's.
 		var floor = game.FloorIndex < game.Dungeon.FloorCount ? $"floor {game.FloorIndex + 1}/{game.Dungeon.FloorCount}" : $"gauntlet floor {game.FloorIndex - game.Dungeon.FloorCount + 1}";
 		var place = game.IsShop ? $"shop before {floor}" : game.IsVictoryFloor ? "victory floor" : floor;
-		Console.WriteLine($"{game.Dungeon.name}, {place}, {(runOver ? "run won" : game.State.ToString())}");
+		Console.WriteLine($"{game.Dungeon.name}, {place}, {game.State}");
 		Console.WriteLine($"lives {player.Lives}/{player.MaxLives}  shields {player.Shields}  moves {player.Moves}  gold {player.Gold}  charges {player.Charges}");
 		for (var i = 0; i < player.Hand.Count; i++)
 		{
 			var card = player.Hand[i];
 			var upgrades = card.UpgradeCount > 0 ? $" [{string.Join(", ", card.Upgrades)}]" : "";
-			var squares = card.piece.PossibleMoves(board, player.Tile.Position).Select(p => $"{(char)('a' + p.x)}{p.y + 1}");
+			var squares = card.piece.PossibleMoves(board, player.Tile.Position).Select(Square);
 			Console.WriteLine($"  {i + 1}: {card.piece.name}{upgrades} -> {string.Join(" ", squares)}");
 		}
 	}
+
+	static string Square(Vector2Int position) => $"{(char)('a' + position.x)}{position.y + 1}";
 
 	// A square: its unit, blight (~), attack marks (!), and the stairs (^) or portal (O) when open.
 	static string Cell(Tile tile)
