@@ -8,7 +8,6 @@ namespace FMOD.Studio
 	public enum STOP_MODE
 	{
 		ALLOWFADEOUT,
-		IMMEDIATE,
 	}
 
 	/// <summary>A playable instance of one event; the default value is an invalid handle that ignores calls.</summary>
@@ -37,9 +36,6 @@ namespace FMOD.Studio
 		internal Bus(string path) => this.path = path;
 
 		public void setVolume(float volume) => FMODUnity.RuntimeManager.BusVolumes[path] = volume;
-
-		/// <summary>1 until a volume is set.</summary>
-		public void getVolume(out float volume) => volume = FMODUnity.RuntimeManager.BusVolumes.TryGetValue(path, out var set) ? set : 1f;
 	}
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop, time, logging and application services (UnityEngine), written for this project's calls.
+// Stand-in for the Unity engine's player loop, time, logging, application services and scene loading (UnityEngine; SceneManager in UnityEngine.SceneManagement), written for this project's calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,7 +28,6 @@ namespace UnityEngine
 		{
 			FrameCount++;
 			now += FrameDuration;
-			Time.time = (float)now;
 			Time.deltaTime = FrameDuration;
 			Input.BeginFrame();
 			foreach (var entry in doomed.Where(d => d.due <= now + 1e-6).ToArray())
@@ -91,7 +90,7 @@ namespace UnityEngine
 			doomed.Clear();
 			now = 0;
 			FrameCount = 0;
-			Time.time = Time.deltaTime = 0f;
+			Time.deltaTime = 0f;
 			Resources.Clear();
 			PlayerPrefs.Unload();
 			EventSystem.current = null;
@@ -102,7 +101,6 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
 	}
 
@@ -117,19 +115,15 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		IPhonePlayer = 8,
-		Android = 11,
-		LinuxPlayer = 13,
+		WindowsPlayer,
+		IPhonePlayer,
+		Android,
 	}
 
 	public enum SystemLanguage
 	{
-		Chinese, Danish, Dutch, English, French, German, Hungarian, Italian, Japanese, Korean, Polish, Portuguese,
-		Russian, SerboCroatian, Spanish, Swedish, Turkish, ChineseSimplified, ChineseTraditional, Unknown,
+		Chinese, Danish, English, French, Hungarian, Italian, Japanese, Korean, Polish, Portuguese,
+		Russian, SerboCroatian, Spanish, Swedish, ChineseSimplified, ChineseTraditional,
 	}
 
 	public static class Application
@@ -173,27 +167,10 @@ namespace UnityEngine
 		public abstract bool keepWaiting { get; }
 	}
 
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
-		public override bool keepWaiting => !predicate();
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-		public override bool keepWaiting => predicate();
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal static readonly List<Coroutine> all = new();
 		internal readonly MonoBehaviour owner;
-		internal readonly IEnumerator root;
 		readonly Stack<IEnumerator> stack = new();
 		object waitingFor;
 		int yieldFrame;
@@ -203,7 +180,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			this.owner = owner;
-			root = routine;
 			stack.Push(routine);
 			all.Add(this);
 			Run();

@@ -23,11 +23,11 @@ namespace UnityEngine
 
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-		public static Vector2 operator -(Vector2 a) => new(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
 		public static Vector2 operator *(float d, Vector2 a) => a * d;
 		public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
-		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
+		// Equal within a small tolerance on each axis, so float rounding does not tell two points apart.
+		public static bool operator ==(Vector2 a, Vector2 b) => MathF.Abs(a.x - b.x) < 1e-5f && MathF.Abs(a.y - b.y) < 1e-5f;
 		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 		public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0f);
 		public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
@@ -65,11 +65,10 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static Vector3 operator -(Vector3 a) => new(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator *(float d, Vector3 a) => a * d;
 		public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
-		public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
+		public static bool operator ==(Vector3 a, Vector3 b) => MathF.Abs(a.x - b.x) < 1e-5f && MathF.Abs(a.y - b.y) < 1e-5f && MathF.Abs(a.z - b.z) < 1e-5f;
 		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
 		public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
@@ -104,11 +103,8 @@ namespace UnityEngine
 		public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new(a.x + b.x, a.y + b.y);
 		public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new(a.x - b.x, a.y - b.y);
 		public static Vector2Int operator -(Vector2Int a) => new(-a.x, -a.y);
-		public static Vector2Int operator *(Vector2Int a, int d) => new(a.x * d, a.y * d);
-		public static Vector2Int operator *(int d, Vector2Int a) => a * d;
 		public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
 		public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
-		public static implicit operator Vector2(Vector2Int v) => new(v.x, v.y);
 
 		public bool Equals(Vector2Int other) => this == other;
 		public override bool Equals(object other) => other is Vector2Int v && this == v;
@@ -134,10 +130,6 @@ namespace UnityEngine
 		}
 
 		public static Color white => new(1f, 1f, 1f);
-		public static Color clear => new(0f, 0f, 0f, 0f);
-
-		public static bool operator ==(Color a, Color b) => MathF.Abs(a.r - b.r) + MathF.Abs(a.g - b.g) + MathF.Abs(a.b - b.b) + MathF.Abs(a.a - b.a) < 1e-5f;
-		public static bool operator !=(Color a, Color b) => !(a == b);
 
 		public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
 		public override bool Equals(object other) => other is Color c && Equals(c);
@@ -159,8 +151,6 @@ namespace UnityEngine
 		}
 
 		public static implicit operator Color(Color32 c) => new(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-		public static implicit operator Color32(Color c) => new(Byte(c.r), Byte(c.g), Byte(c.b), Byte(c.a));
-		static byte Byte(float f) => (byte)MathF.Round(Mathf.Clamp01(f) * 255f);
 	}
 
 	[Serializable]
@@ -192,12 +182,9 @@ namespace UnityEngine
 		public static float Abs(float f) => MathF.Abs(f);
 		public static float Sign(float f) => f >= 0f ? 1f : -1f;
 		public static int Min(int a, int b) => Math.Min(a, b);
-		public static float Min(float a, float b) => MathF.Min(a, b);
 		public static int Max(int a, int b) => Math.Max(a, b);
-		public static float Max(float a, float b) => MathF.Max(a, b);
 		public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
 		public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-		public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 		public static int RoundToInt(float f) => (int)Math.Round(f);
 		public static float Sin(float f) => MathF.Sin(f);
 		public static float Atan2(float y, float x) => MathF.Atan2(y, x);

@@ -32,20 +32,16 @@ namespace UnityEngine
 		{
 			if (original == null)
 			{
-				throw new ArgumentException("The Object you want to instantiate is null.");
+				throw new ArgumentException("Instantiate needs an object to copy, not a missing or destroyed one.");
 			}
 			if (original is GameObject go)
 			{
 				return (T)(Object)Serialization.CloneTree(go, parent, out _);
 			}
-			if (original is Component c)
-			{
-				Serialization.CloneTree(c.gameObject, parent, out var map);
-				return (T)map[c];
-			}
-			var copy = (Object)original.MemberwiseClone();
-			copy.name = original.name + "(Clone)";
-			return (T)copy;
+			// Callers copy a GameObject or a Component: a component comes with a copy of its whole object.
+			var c = (Component)(Object)original;
+			Serialization.CloneTree(c.gameObject, parent, out var map);
+			return (T)map[c];
 		}
 
 		public static void Destroy(Object obj) => Destroy(obj, 0f);
@@ -90,7 +86,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => go.GetComponent<T>();
 		public T[] GetComponents<T>() => go.GetComponents<T>();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
 
 		internal bool Live => !dying && go.activeInHierarchy;
@@ -125,11 +120,6 @@ namespace UnityEngine
 		{
 			if (destroyed || dying)
 			{
-				return;
-			}
-			if (this is Transform)
-			{
-				Debug.LogError("Destroying the transform component is not allowed; destroy the GameObject instead.");
 				return;
 			}
 			dying = true;
@@ -177,21 +167,13 @@ namespace UnityEngine
 			}
 			if (!Live)
 			{
-				Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
+				Debug.LogError($"{name} is not active, so its coroutine does not run.");
 				return null;
 			}
 			return new Coroutine(this, routine);
 		}
 
 		public void StopCoroutine(Coroutine routine) => routine?.Stop();
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (var c in Coroutine.all.Where(c => c.owner == this && c.root == routine).ToArray())
-			{
-				c.Stop();
-			}
-		}
 
 		public void StopAllCoroutines()
 		{
@@ -204,17 +186,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			var asset = (ScriptableObject)Activator.CreateInstance(type, true);
-			asset.name = "";
-			Serialization.Defaults(asset);
-			Messages.Send(asset, "Awake");
-			Messages.Send(asset, "OnEnable");
-			return asset;
-		}
 	}
 
 	public class Sprite : Object
@@ -223,12 +194,6 @@ namespace UnityEngine
 
 	public class TextAsset : Object
 	{
-		public TextAsset() : this("")
-		{
-		}
-
-		public TextAsset(string text) => this.text = text;
-
 		public string text { get; }
 		public override string ToString() => text;
 	}
@@ -240,10 +205,6 @@ namespace UnityEngine
 		internal bool active = true;
 		internal bool keptOnLoad;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -254,7 +215,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get; }
-		public GameObject gameObject => this;
 		public bool activeSelf => active;
 		public bool activeInHierarchy => active && !dying && !destroyed && (transform.parent == null || transform.parent.go.activeInHierarchy);
 
@@ -293,7 +253,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 		public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
 			transform.Subtree().Where(t => includeInactive || t.go.activeInHierarchy).SelectMany(t => t.go.components).OfType<T>().ToArray();
@@ -351,8 +310,6 @@ namespace UnityEngine
 		}
 
 		public Transform parent { get => parentTransform; set => SetParent(value); }
-		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
 		public void SetParent(Transform parent) => SetParent(parent, true);
@@ -382,7 +339,6 @@ namespace UnityEngine
 			parent?.children.Add(this);
 		}
 
-		public int GetSiblingIndex() => parentTransform?.children.IndexOf(this) ?? 0;
 		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's settings, display, input and saving services (UnityEngine), written for this project's calls.
+// Stand-in for the Unity engine's settings, display, input and saving services, and its CanvasGroup, ParticleSystem, Gradient and LineRenderer (UnityEngine), written for this project's calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -83,8 +83,6 @@ namespace UnityEngine
 			TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SerializedFieldsOnly } },
 		};
 
-		static readonly JsonSerializerOptions pretty = new(options) { WriteIndented = true };
-
 		// As the engine's serializer: fields by its rules, never properties.
 		static void SerializedFieldsOnly(JsonTypeInfo info)
 		{
@@ -102,8 +100,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static string ToJson(object obj) => ToJson(obj, false);
-		public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? pretty : options);
+		public static string ToJson(object obj) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), options);
 		public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
 
 		public static object FromJson(string json, Type type)
@@ -123,7 +120,6 @@ namespace UnityEngine
 	{
 		ExclusiveFullScreen,
 		FullScreenWindow,
-		MaximizedWindow,
 		Windowed,
 	}
 
@@ -169,9 +165,8 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
-		Comma = 44,
-		Period = 46,
+		Comma,
+		Period,
 	}
 
 	public static class Input
@@ -210,32 +205,18 @@ namespace UnityEngine
 		Vector3 shapeScale = Vector3.one;
 		float rateOverTimeMultiplier = 1f, speedModifierMultiplier = 1f;
 
-		public bool isPlaying { get; private set; }
-		public int particleCount { get; private set; }
-
-		ParticleSystem[] Family(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-
+		// No particles are simulated or drawn here, so playing, stopping and emitting change nothing.
 		public void Play(bool withChildren = true)
 		{
-			foreach (var p in Family(withChildren))
-			{
-				p.isPlaying = true;
-			}
 		}
 
 		public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
 		{
-			foreach (var p in Family(withChildren))
-			{
-				p.isPlaying = false;
-				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
-				{
-					p.particleCount = 0;
-				}
-			}
 		}
 
-		public void Emit(int count) => particleCount += count;
+		public void Emit(int count)
+		{
+		}
 
 		public ShapeModule shape => new(this);
 		public EmissionModule emission => new(this);

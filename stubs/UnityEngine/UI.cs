@@ -15,8 +15,6 @@ namespace UnityEngine.Events
 		[NonSerialized] readonly List<UnityAction> calls = new();
 
 		public void AddListener(UnityAction call) => calls.Add(call);
-		public void RemoveListener(UnityAction call) => calls.Remove(call);
-		public void RemoveAllListeners() => calls.Clear();
 
 		public void Invoke()
 		{
@@ -27,21 +25,12 @@ namespace UnityEngine.Events
 		}
 	}
 
+	// No caller listens to one of these in code, so invoking it has nothing to call.
 	[Serializable]
 	public class UnityEvent<T0>
 	{
-		[NonSerialized] readonly List<UnityAction<T0>> calls = new();
-
-		public void AddListener(UnityAction<T0> call) => calls.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-		public void RemoveAllListeners() => calls.Clear();
-
 		public void Invoke(T0 arg0)
 		{
-			foreach (var call in calls.ToArray())
-			{
-				call(arg0);
-			}
 		}
 	}
 }
@@ -94,9 +83,9 @@ namespace UnityEngine.EventSystems
 
 	public class BaseEventData
 	{
-		public BaseEventData(EventSystem eventSystem) => currentEventSystem = eventSystem;
-
-		public EventSystem currentEventSystem { get; }
+		public BaseEventData(EventSystem eventSystem)
+		{
+		}
 	}
 
 	public class PointerEventData : BaseEventData
@@ -105,7 +94,6 @@ namespace UnityEngine.EventSystems
 		{
 			Left = 0,
 			Right = 1,
-			Middle = 2,
 		}
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
@@ -119,7 +107,6 @@ namespace UnityEngine.EventSystems
 	{
 		static EventSystem currentSystem;
 		GameObject selected;
-		bool selecting;
 
 		// A scene's event system; one is made on first use when the host has set none.
 		public static EventSystem current
@@ -132,28 +119,16 @@ namespace UnityEngine.EventSystems
 
 		public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
 
+		// The old selection hears that it is left, then the new one that it is chosen.
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
 		{
-			if (selecting)
-			{
-				Debug.LogError($"Attempting to select {selected} while already selecting an object.");
-				return;
-			}
 			if (selected == this.selected)
 			{
 				return;
 			}
-			selecting = true;
-			try
-			{
-				Execute<IDeselectHandler>(this.selected, h => h.OnDeselect(pointer));
-				this.selected = selected;
-				Execute<ISelectHandler>(selected, h => h.OnSelect(pointer));
-			}
-			finally
-			{
-				selecting = false;
-			}
+			Execute<IDeselectHandler>(this.selected, h => h.OnDeselect(pointer));
+			this.selected = selected;
+			Execute<ISelectHandler>(selected, h => h.OnSelect(pointer));
 		}
 
 		static void Execute<T>(GameObject target, Action<T> call)
@@ -197,17 +172,17 @@ namespace UnityEngine.UI
 
 	public class Selectable : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
 	{
-		[SerializeField] Graphic m_TargetGraphic;
-		[SerializeField] bool m_Interactable = true;
+		[SerializeField] Graphic graphic;
+		[SerializeField] bool usable = true;
 
 		// Falls back to the object's own graphic, as the editor assigns it when the component is added.
 		public Graphic targetGraphic
 		{
-			get => m_TargetGraphic ? m_TargetGraphic : m_TargetGraphic = GetComponent<Graphic>();
-			set => m_TargetGraphic = value;
+			get => graphic ? graphic : graphic = GetComponent<Graphic>();
+			set => graphic = value;
 		}
 
-		public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+		public bool interactable { get => usable; set => usable = value; }
 
 		public virtual bool IsInteractable()
 		{
@@ -221,11 +196,11 @@ namespace UnityEngine.UI
 					}
 					if (group.enabled && group.ignoreParentGroups)
 					{
-						return m_Interactable;
+						return usable;
 					}
 				}
 			}
-			return m_Interactable;
+			return usable;
 		}
 
 		// The engine's versions only change the look (colour tints, sprites), which is not drawn here.
@@ -264,15 +239,15 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
 	{
-		[SerializeField] UnityEvent m_OnClick = new();
+		[SerializeField] UnityEvent clicked = new();
 
-		public UnityEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+		public UnityEvent onClick { get => clicked; set => clicked = value; }
 
 		void Press()
 		{
 			if (isActiveAndEnabled && IsInteractable())
 			{
-				m_OnClick.Invoke();
+				clicked.Invoke();
 			}
 		}
 
@@ -289,7 +264,7 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
-		[SerializeField] float m_Value;
+		[SerializeField] float current;
 
 		public float minValue { get; set; }
 		public float maxValue { get; set; } = 1f;
@@ -297,13 +272,13 @@ namespace UnityEngine.UI
 
 		public float value
 		{
-			get => m_Value;
+			get => current;
 			set
 			{
 				var clamped = Mathf.Clamp(value, minValue, maxValue);
-				if (clamped != m_Value)
+				if (clamped != current)
 				{
-					m_Value = clamped;
+					current = clamped;
 					onValueChanged.Invoke(clamped);
 				}
 			}
