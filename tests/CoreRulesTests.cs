@@ -120,6 +120,14 @@ public class CoreRulesTests
 		// Up: c2, the grunt on c3, nothing past it. Left: the ward and past it. Right: the
 		// immune brute gives no square and stops the ray.
 		Assert.Equal("a1 b1 c2 c3", CoreRun.Sq(rook.PossibleMoves(game.Board, Hero)));
+		// Rays that only move stop at the brute; one that only attacks passes c2 to take c3.
+		var lance = new Piece { moves = new List<PieceMove>
+		{
+			new PieceMove { direction = new Vector2Int(-1, 0), isMove = true, isRepeatable = true },
+			new PieceMove { direction = new Vector2Int(1, 0), isMove = true, isRepeatable = true },
+			new PieceMove { direction = new Vector2Int(0, 1), isAttack = true, isRepeatable = true },
+		} };
+		Assert.Equal("a1 b1 c3", CoreRun.Sq(lance.PossibleMoves(game.Board, Hero)));
 	}
 
 	[Fact]
@@ -292,6 +300,26 @@ public class CoreRulesTests
 		CoreRun.Play(game, "ChessRook", 2, 2);
 		Assert.Empty(CoreRun.Enemies(game, "Bloater"));
 		Assert.Equal("b2 b4 d2", CoreRun.Sq(CoreRun.Enemies(game, "Blightsack").Select(enemy => enemy.Tile)));
+	}
+
+	[Fact]
+	public void ACallerKilledInTheSameBlowAsAnotherEnemyCallsNothing()
+	{
+		// The bloater leaves only its on-killed blightsacks, the overlord nothing.
+		foreach (var (caller, left) in new[] { ("Bloater", "b3 d3"), ("Overlord", "") })
+		{
+			var game = Engine.Start();
+			Engine.OnlyEnemy(game, "Rock", 1, 4);
+			CoreRun.Spawn(game, "Rock", 3, 4);
+			// A new turn, as a death earlier in the turn keeps the overlord from calling anyway.
+			CoreRun.Skip(game);
+			CoreRun.Spawn(game, caller, 2, 3);
+			CoreRun.Spawn(game, "Grunt", 2, 2);
+			var card = Engine.HandCard(game, "ChessRook");
+			card.GainUpgrade(Upgrade.OrthogonalSplash);
+			CoreRun.Play(game, card, 2, 2);
+			Assert.Equal(left, CoreRun.Sq(CoreRun.Enemies(game).Where(enemy => enemy.Id != "EnemyType/Rock").Select(enemy => enemy.Tile)));
+		}
 	}
 
 	[Fact]

@@ -48,6 +48,7 @@ public class CoreShopLootTests
 		var game = Engine.Start();
 		var player = game.Player;
 		CoreRun.WinFloor(game);
+		var offered = Items(game);
 		var upgrade = Items(game).OfType<UpgradeItem>().OrderBy(item => item.Cost).First();
 		var (gold, square) = (player.Gold, upgrade.Tile.Position);
 		CoreRun.WalkTo(game, square);
@@ -61,6 +62,14 @@ public class CoreShopLootTests
 		Assert.Equal((gold - 5, 4, 4), (player.Gold, player.Lives, player.MaxLives));
 		Assert.Empty(Items(game).OfType<LifeItem>());
 		CoreRun.TakeStairs(game);
+		// Bought and cleared items no longer follow the gold.
+		var changes = 0;
+		offered.ForEach(item => { item.BecameAffordable += () => changes++; item.BecameUnaffordable += () => changes++; });
+		gold = player.Gold;
+		player.LoseGold(gold);
+		player.GainGold(gold + 100);
+		player.LoseGold(100);
+		Assert.Equal(0, changes);
 		CoreRun.WinFloor(game);
 		Assert.Equal(7, Items(game).OfType<LifeItem>().Single().Cost);
 	}

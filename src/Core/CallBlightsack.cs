@@ -33,6 +33,8 @@ namespace Pawnbarian.Core
         private void TryTrigger(Game game, Enemy self, Enemy dyingEnemy)
         {
             if (dyingEnemy.Type.isObstacle) return;
+            // An owner that is dying itself has already left its tile and calls nothing.
+            if (self.Tile.Unit != self) return;
             // Deaths of this trait's own spawn types do not trigger, so spawns cannot chain one
             // another.
             if (spawnTypes.Any(spawnType => spawnType.Id == dyingEnemy.Type.Id)) return;
@@ -40,7 +42,7 @@ namespace Pawnbarian.Core
         }
 
         /// <summary>
-        /// Fires on every enemy removal, including this enemy's own.
+        /// Fires on every enemy removal; this enemy's own comes after Die has unregistered it.
         /// </summary>
         public override void RegisterExtraTriggers(Game game, Enemy self)
         {

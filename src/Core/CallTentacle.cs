@@ -33,6 +33,8 @@ namespace Pawnbarian.Core
         private void TryTrigger(Game game, Enemy self, Enemy dyingEnemy)
         {
             if (dyingEnemy.Type.isObstacle) return;
+            // An owner that is dying itself has already left its tile and calls nothing.
+            if (self.Tile.Unit != self) return;
             // Whether the current death already counts in AnyEnemyDiedThisTurn decides if even the
             // first death spawns.
             if (game.EnemyManager.AnyEnemyDiedThisTurn) return;

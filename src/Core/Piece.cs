@@ -37,8 +37,8 @@ namespace Pawnbarian.Core
                     if (!board.IsInbounds(next))
                         break;
                     var occupant = board[next].Unit;
-                    // Empty squares are only reachable by moves that can move. An empty square
-                    // reached by an attack-only move yields nothing and is rechecked on each loop.
+                    // Empty squares are only reachable by moves that can move. An attack-only move
+                    // passes over an empty square without landing on it.
                     if (occupant == null && move.isMove)
                     {
                         last = next;
@@ -65,6 +65,11 @@ namespace Pawnbarian.Core
                             break;
                         next += move.direction;
                     }
+                    // Any other occupant blocks a move that cannot take it.
+                    else if (occupant != null)
+                        break;
+                    else
+                        next += move.direction;
                 } while (move.isRepeatable);
             }
         }

@@ -846,8 +846,8 @@ namespace Pawnbarian.Core
             }
             
             // This is started without being awaited, so moves and cards are gained over time while
-            // input is already open. A loss is raised from inside it.
-            game.StartCoroutine(StartFightingTurn());
+            // input is already open; the turn ends only after it. A loss is raised from inside it.
+            var startingTurn = game.StartCoroutine(StartFightingTurn());
             
             if (game.State == Game.GameState.Losing)
             {
@@ -862,6 +862,7 @@ namespace Pawnbarian.Core
             }
 
             yield return CachedWaits.WaitForSeconds(0.5f);
+            yield return startingTurn;
             
             yield return EndFightingTurn();
         }

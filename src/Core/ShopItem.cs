@@ -19,7 +19,8 @@ namespace Pawnbarian.Core
 
         public ShopItem(Game game) : base(game)
         {
-            // Affordability is re-checked whenever the player's gold changes in either direction.
+            // Affordability is re-checked whenever the player's gold changes in either direction,
+            // until the item is bought or removed.
             game.Player.GainedGold += EvaluateAffordability;
             game.Player.LostGold += EvaluateAffordability;
         }
@@ -95,6 +96,8 @@ namespace Pawnbarian.Core
 
             // The tile is vacated before the base damage handling runs.
             Tile.GetExited(this);
+            game.Player.GainedGold -= EvaluateAffordability;
+            game.Player.LostGold -= EvaluateAffordability;
             base.GetDamaged(direction);
         }
 
@@ -102,6 +105,8 @@ namespace Pawnbarian.Core
         {
             // Removal frees the tile without charging the player.
             Tile.GetExited(this);
+            game.Player.GainedGold -= EvaluateAffordability;
+            game.Player.LostGold -= EvaluateAffordability;
             GotRemoved?.Invoke();
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
+using Goodies;
 using Pawnbarian.Presentation;
 using TMPro;
 using UnityEngine;
@@ -69,7 +70,8 @@ namespace Pawnbarian.Menus
             character.text = game.Player.DisplayName;
             helmet.sprite = game.Player.Type.deadSprite;
             eyes.sprite = game.Player.Type.deadEyesSprite;
-            // The eyes stay visible for 3 seconds, then fade out over 3 seconds.
+            // The eyes show again, stay visible for 3 seconds, then fade out over 3 seconds.
+            eyes.SetAlpha(1);
             DOTween.Sequence().AppendInterval(3).Append(eyes.DOFade(0, 3));
 
             chain.text = $"Chain/{game.ChainLevel}".Localized();
@@ -100,8 +102,9 @@ namespace Pawnbarian.Menus
             for (var i = 0; i < labels.Count; i++)
             {
                 var label = labels[i];
-                // Labels appear staggered: the first after 0.5 s, each next one 0.5 s later, each
-                // fading in over 1 s.
+                // Labels appear staggered from hidden: the first after 0.5 s, each next one 0.5 s
+                // later, each fading in over 1 s.
+                label.alpha = 0;
                 DOTween.Sequence().AppendInterval(baseDelay + i * 0.5f).Append(label.DOFade(1, 1));
             }
         }

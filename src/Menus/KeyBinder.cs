@@ -129,5 +129,7 @@ namespace Pawnbarian.Menus
             // Disabling ends any pending rebind so it cannot outlive the menu.
             LoseFocus();
         }
+
+        void OnDestroy() => keyBinders.Remove(this);
     }
 }

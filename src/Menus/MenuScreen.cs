@@ -40,6 +40,7 @@ namespace Pawnbarian.Menus
         public event Action BackingOut;
 
         protected bool isActive;
+        private Coroutine lockMenuCoroutine;
         [SerializeField] MenuScreen previousMenuScreen;
         [SerializeField] UnityEvent onShow;
         [SerializeField] UnityEvent onHide;
@@ -70,7 +71,7 @@ namespace Pawnbarian.Menus
         {
             // Started on Game rather than this object, because a coroutine on an inactive object
             // would not run.
-            Game.instance.StartCoroutine(LockMenuCoroutine()); //lock before OnShow events happen
+            lockMenuCoroutine = Game.instance.StartCoroutine(LockMenuCoroutine()); //lock before OnShow events happen
 
             Showing?.Invoke();
             onShow?.Invoke();
@@ -108,7 +109,9 @@ namespace Pawnbarian.Menus
 
         public virtual void Hide(bool isInstant = false)
         {
-            // Cleared right away so exit input is ignored while fading out.
+            // Cleared right away, and kept clear by stopping a pending Show's lock, so exit input
+            // is ignored while fading out.
+            if (lockMenuCoroutine != null) Game.instance.StopCoroutine(lockMenuCoroutine);
             isActive = false;
             Hiding?.Invoke();
             onHide?.Invoke();

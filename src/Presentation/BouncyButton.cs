@@ -35,9 +35,11 @@ namespace Pawnbarian.Presentation
         protected override void OnDisable()
         {
             // Disabling kills any running tweens and restores the stored scale, so a button
-            // disabled mid-hover does not stay enlarged.
+            // disabled mid-hover does not stay enlarged, and the next hover grows it again.
             targetGraphic.transform.DOKill();
             targetGraphic.transform.localScale = baseScale;
+            isHovered = false;
+            base.OnDisable();
         }
 
         public void Bind(Game game, Views views)
@@ -48,7 +50,8 @@ namespace Pawnbarian.Presentation
 
         public override void OnPointerEnter(PointerEventData eventData)
         {
-            if (!this.IsInteractable())
+            // A selection while the pointer already hovers, or the reverse, grows nothing more.
+            if (!this.IsInteractable() || isHovered)
             {
                 return;
             }
@@ -150,8 +153,7 @@ namespace Pawnbarian.Presentation
             }
 
             isPointerDown = false;
-            // A press held longer than 0.5 s does not click. Nothing in this class advances
-            // pointerDownTimer, so this relies on the timer being updated elsewhere.
+            // A press held longer than 0.5 s does not click on a button that times out long taps.
             if (pointerDownTimer > pointerDownTimeout)
             {
                 return;
@@ -168,6 +170,14 @@ namespace Pawnbarian.Presentation
             }
 
             isPointerDown = false;
+        }
+
+        void Update()
+        {
+            if (isPointerDown && timeoutLongTap)
+            {
+                pointerDownTimer += Time.deltaTime;
+            }
         }
 
         void Wobble()

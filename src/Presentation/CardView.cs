@@ -251,7 +251,7 @@ namespace Pawnbarian.Presentation {
         .AppendCallback(() => {
           iconByUpgrade[upgrade].gameObject.SetActive(true);
           foreach (var (u, image) in iconByUpgrade) {
-            image.transform.localScale = isOversize ? 0.85f * Vector3.one : Vector3.one;
+            image.transform.localScale = isOversize ? 0.9f * Vector3.one : Vector3.one;
           }
         })
         .Append(upgradesLayout.DOScaleY(1f, 0.2f).SetEase(Ease.OutBack));

@@ -75,9 +75,6 @@ namespace Pawnbarian.Presentation
 			sparkEffect.Stop();
 		}
 
-		/// <summary>
-		/// The hand-view spark hint handlers are not removed here.
-		/// </summary>
 		public void Unbind(Views views, Enemy enemy)
 		{
 			enemy.GotDamaged -= OnGotDamaged;
@@ -87,6 +84,8 @@ namespace Pawnbarian.Presentation
 			enemy.BecameImmune -= OnBecameImmune;
 			enemy.BecameVulnerable -= OnBecameVulnerable;
 			enemy.SparkTraitTriggered -= OnSparkTraitTriggered;
+			views.handView.SparkHintTelegraphed -= OnSparkHintTelegraphed;
+			views.handView.SparkHintCleared -= OnSparkHintCleared;
 
 			base.Unbind(views, enemy);
 		}

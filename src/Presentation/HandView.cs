@@ -58,9 +58,9 @@ namespace Pawnbarian.Presentation
             game.inputActions.Main.SelectNextOrPreviousCard.performed += ctx =>
             {
                 Vector2 direction = ctx.ReadValue<Vector2>();
-                // A left push, or a y above 1, moves to the previous card. Any other direction,
-                // including a neutral (0,0), moves to the next one.
-                if (direction.x < 0 || direction.y > 1)
+                // A left or up push moves to the previous card. Any other direction, including a
+                // neutral (0,0), moves to the next one.
+                if (direction.x < 0 || direction.y > 0)
                     SelectPreviousCard();
                 else
                     SelectNextCard();
@@ -240,9 +240,10 @@ namespace Pawnbarian.Presentation
             if (!game.EnemyManager.SparkHintNeeded)
                 return;
             SparkHintTelegraphed?.Invoke();
-            // A new instance is made on each telegraph. ClearSparkHint only stops the most recent
-            // one, and no instance is released.
-            sfxSparkHint = RuntimeManager.CreateInstance(sfxSparkHintID);
+            // One instance is made on the first telegraph and restarted on each later one, so
+            // ClearSparkHint stops the only one.
+            if (!sfxSparkHint.isValid())
+                sfxSparkHint = RuntimeManager.CreateInstance(sfxSparkHintID);
             sfxSparkHint.start();
         }
         

@@ -88,6 +88,8 @@ namespace Pawnbarian.Presentation
         private void Show()
         {
             OnUnhovered();
+            // A pending shrink from Hide is killed, so its OnComplete cannot deactivate the entry.
+            transform.DOKill();
             gameObject.SetActive(true);
             // The layout is marked for rebuild on every tween frame, so the siblings reflow as the
             // width changes.
@@ -97,8 +99,7 @@ namespace Pawnbarian.Presentation
         private void Hide()
         {
             OnUnhovered();
-            // The object is deactivated only after shrinking. A Show during that time could be
-            // undone when the pending OnComplete runs.
+            // The object is deactivated only after shrinking, unless a Show kills the shrink first.
             transform.DOScaleX(0, 0.5f).OnUpdate(() => LayoutRebuilder.MarkLayoutForRebuild(CardListView.cardsParentTransform)).OnComplete(() => gameObject.SetActive(false));
         }
 

@@ -42,11 +42,20 @@ namespace Pawnbarian.Presentation
 
         /// <summary>
         /// A press counts as a click only if it is released within pointerDownTimeout seconds. The
-        /// timer is reset on press and compared on click.
+        /// timer is reset on press, advanced while held and compared on click.
         /// </summary>
         private bool isPointerDown;
         private float pointerDownTimer;
         private const float pointerDownTimeout = .5f;
+
+        private void Update()
+        {
+            if (isPointerDown)
+            {
+                pointerDownTimer += Time.deltaTime;
+            }
+        }
+
         public void OnPointerDown(PointerEventData eventData)
         {
             // eventData is null when OnSelect and OnDeselect forward here, so null is treated as a
@@ -438,7 +447,7 @@ namespace Pawnbarian.Presentation
                 return;
             }
 
-            tooltipView.Hide();
+            tooltipView.Show(tile.GetTooltip());
         }
 
         /// <summary>

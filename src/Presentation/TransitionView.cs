@@ -51,13 +51,14 @@ namespace Pawnbarian.Presentation
         }
 
         /// <summary>
-        /// Raycasts are released before the fade finishes, so input returns while the overlay is
-        /// still fading.
+        /// Raycasts are released when the fade starts, not when the tween is made, so input
+        /// returns while the overlay is still fading.
         /// </summary>
         private Tween Hide()
         {
-            canvasGroup.blocksRaycasts = false;
-            return canvasGroup.DOFade(0, .5f);
+            return DOTween.Sequence()
+                .AppendCallback(() => canvasGroup.blocksRaycasts = false)
+                .Append(canvasGroup.DOFade(0, .5f));
         }
 
         public Tween ShowFloor(Dungeon dungeon, int floorIndex, bool isGameStart)

@@ -113,12 +113,13 @@ namespace Pawnbarian.Presentation
                     
                     // This inner sequence is not stored in tweenSequence, so a later step cannot
                     // kill it. Its callback can still fire 2 s after text for a newer step has
-                    // replaced it.
+                    // replaced it, or after the button was pressed, so it locks only while a
+                    // step still waits for the button.
                     DOTween.Sequence()
                     .AppendInterval(2)
                     .AppendCallback(() =>
                     {
-                        if (showButton)
+                        if (showButton && game.IsTutorialLocked)
                         {
                             // Game input stays disabled until the button is pressed, which forces
                             // the player to acknowledge this step.

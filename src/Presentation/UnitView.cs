@@ -81,7 +81,7 @@ namespace Pawnbarian.Presentation
             moveSequence.Enqueue(tile);
 
             var t = transform;
-            t.SetParent(boardView.UnitRows[unit.Tile.Position.y], false);
+            t.SetParent(boardView.UnitRows[tile.Position.y], false);
 
             t.DOMove(boardView.ViewsByTile[tile].transform.position, .3f).OnComplete(() =>
             {

@@ -17,6 +17,8 @@ namespace FMOD.Studio
 
 		internal EventInstance(string eventId) => this.eventId = eventId;
 
+		public bool isValid() => eventId != null;
+
 		public void start()
 		{
 			if (eventId != null) FMODUnity.RuntimeManager.Played.Add(eventId);
