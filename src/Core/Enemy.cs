@@ -114,10 +114,10 @@ namespace Pawnbarian.Core
             }
 
             // Reactive/Teleporting
-            var onAttackedWithChildren = onAttackedTraits.Where(t => isActiveByTrait[t]).ToList();
-            if (onAttackedWithChildren.Any())
+            var activeOnAttackedTraits = onAttackedTraits.Where(t => isActiveByTrait[t]).ToList();
+            if (activeOnAttackedTraits.Any())
             {
-                foreach (var trigger in onAttackedWithChildren)
+                foreach (var trigger in activeOnAttackedTraits)
                 {
                     trigger.Trigger(game, this, direction);
                 }

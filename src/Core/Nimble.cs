@@ -6,13 +6,13 @@ namespace Pawnbarian.Core
     {
         public override void Trigger(Game game, Enemy self, Vector2Int direction)
         {
-            var x_dir = Mathf.Abs(direction.x);
-            var y_dir = Mathf.Abs(direction.y);
+            var absoluteX = Mathf.Abs(direction.x);
+            var absoluteY = Mathf.Abs(direction.y);
 
             // Reduces each axis of the hit direction to -1, 0 or 1, e.g. (0,-2) becomes (0,-1). A
             // zero axis stays 0 because the clamp yields 0.
-            var x = (int)Mathf.Sign(direction.x) * (Mathf.Clamp(x_dir, 0, 1));
-            var y = (int)Mathf.Sign(direction.y) * (Mathf.Clamp(y_dir, 0, 1));
+            var x = (int)Mathf.Sign(direction.x) * (Mathf.Clamp(absoluteX, 0, 1));
+            var y = (int)Mathf.Sign(direction.y) * (Mathf.Clamp(absoluteY, 0, 1));
             direction = new Vector2Int(x, y);
             var nextPosition = self.Tile.Position + direction;
 

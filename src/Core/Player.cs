@@ -1179,27 +1179,25 @@ namespace Pawnbarian.Core
 
             yield return CachedWaits.WaitForSeconds(0.25f);
 
-            // Despite its name this is an absolute board position: the current tile plus the first
-            // queued offset.
-            Vector2Int graspedDirection = Tile.Position + GraspMoves.First();
+            Vector2Int graspedPosition = Tile.Position + GraspMoves.First();
             
             foreach (Vector2Int graspMove in GraspMoves)
             {
                 Grasped?.Invoke(this, graspMove);
             }
             
-            bool emptySquare = game.Board.IsInbounds(graspedDirection) && game.Board[graspedDirection].Unit == null;
-            bool wardSquare = game.Board.IsInbounds(graspedDirection) && game.Board[graspedDirection].Unit is Enemy {Id: "EnemyType/Ward"};
+            bool emptySquare = game.Board.IsInbounds(graspedPosition) && game.Board[graspedPosition].Unit == null;
+            bool wardSquare = game.Board.IsInbounds(graspedPosition) && game.Board[graspedPosition].Unit is Enemy {Id: "EnemyType/Ward"};
 
             if (GraspMoves.Count == 1 && (emptySquare || wardSquare))
             {
                 if (wardSquare)
                 {
-                    (game.Board[graspedDirection].Unit as Enemy).GetDamaged(Vector2Int.zero);
+                    game.Board[graspedPosition].Unit.GetDamaged(Vector2Int.zero);
                     game.EnemyManager.ProcessDeaths();
                 }
                 
-                Move(game.Board[graspedDirection]);
+                Move(game.Board[graspedPosition]);
                 GraspedMoved?.Invoke();
                 
                 if (Type.HasRule(PlayerRule.PromoteOnMovingIntoTopRow))
@@ -1214,8 +1212,8 @@ namespace Pawnbarian.Core
             {
                 for (int i = 0; i < GraspMoves.Count; i++)
                 {
-                    Vector2Int direction = Tile.Position + GraspMoves[i];
-                    GetAttacked(direction, true);
+                    Vector2Int source = Tile.Position + GraspMoves[i];
+                    GetAttacked(source, true);
                     GraspedDamaged?.Invoke();
 
                     yield return CachedWaits.WaitForSeconds(0.1f);
