@@ -20,14 +20,13 @@ namespace Pawnbarian.Presentation
 			var from = views.boardView.ViewsByTile[self.Tile].transform.position;
 			var to = views.boardView.ViewsByTile[player.Tile].transform.position;
 
-			// Despite the name, this holds the blight ball's transform.
-			var arrow = Instantiate(blightBallPrefab, views.boardEffectsParent).transform;
-			arrow.position = from;
+			var blightBall = Instantiate(blightBallPrefab, views.boardEffectsParent).transform;
+			blightBall.position = from;
 			RuntimeManager.PlayOneShot(sfxBlight);
 			views.boardView.ViewsByUnit[self].transform.DOPunchPosition(20f * direction, 0.15f);
-			yield return arrow.DOJump(to, 2f, 1, 0.3f).SetEase(Ease.Linear).OnComplete(() =>
+			yield return blightBall.DOJump(to, 2f, 1, 0.3f).SetEase(Ease.Linear).OnComplete(() =>
 			{
-				Destroy(arrow.gameObject, 3f);
+				Destroy(blightBall.gameObject, 3f);
 			}).WaitForCompletion();
 		}
 

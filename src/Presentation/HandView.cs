@@ -98,10 +98,10 @@ namespace Pawnbarian.Presentation
             {
                 // IndexOf returns -1 when the shown card is not in the list. That gives -2 here
                 // and the call returns with no move.
-                int nextIndex = cardViews.IndexOf(CardViewBeingShown) - 1;
-                if (nextIndex < 0)
+                int previousIndex = cardViews.IndexOf(CardViewBeingShown) - 1;
+                if (previousIndex < 0)
                     return;
-                Select(nextIndex);
+                Select(previousIndex);
             }
 
             // This assumes Select has set CardViewBeingShown through CardView.Select. If Select

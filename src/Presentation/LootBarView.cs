@@ -82,7 +82,7 @@ namespace Pawnbarian.Presentation
 
         void OnSpawnedLootGold(Gold gold, int index)
         {
-            LootPieceView view = (LootPieceView) goldViewPool.Pop();
+            LootPieceView view = goldViewPool.Pop();
             view.transform.SetParent(goldViewPool.transform);
             view.transform.SetAsLastSibling();
             view.Pool = goldViewPool;
@@ -101,7 +101,7 @@ namespace Pawnbarian.Presentation
         
         void OnSpawnedBoardGold(Gold gold, Tile tile)
         {
-            LootPieceView view = (LootPieceView) goldViewPool.Pop();
+            LootPieceView view = goldViewPool.Pop();
             Transform t = view.transform;
             view.Pool = goldViewPool;
             t.SetParent(boardGoldParent);
@@ -112,7 +112,7 @@ namespace Pawnbarian.Presentation
 
         void OnSpawnedLootCrystal(Crystal crystal)
         {
-            LootPieceView view = (LootPieceView) crystalViewPool.Pop();
+            LootPieceView view = crystalViewPool.Pop();
             view.transform.SetAsLastSibling();
             view.Pool = crystalViewPool;
             view.PopIn();

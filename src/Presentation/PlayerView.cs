@@ -69,10 +69,10 @@ namespace Pawnbarian.Presentation
         {
             // Clamped to -1..1 on each axis, so a shot from (0,0) to (3,-2) gives (1,-1) and the
             // punch keeps the same strength at any range.
-            Vector2Int normalizedDir = to.Position - from.Position;
-            normalizedDir.Clamp(-Vector2Int.one, Vector2Int.one);
+            Vector2Int direction = to.Position - from.Position;
+            direction.Clamp(-Vector2Int.one, Vector2Int.one);
             
-            Punch(to.Unit, normalizedDir);
+            Punch(to.Unit, direction);
         }
         void Punch(Unit unit, Vector2Int direction)
         {
