@@ -98,7 +98,7 @@ namespace Pawnbarian
             {
                 // First() throws when no LeanLocalization exists; the catch below then falls back
                 // to English.
-                var leanLanguage = LeanLocalization.Instances.First();
+                var leanLocalization = LeanLocalization.Instances.First();
                 var csv = File.ReadAllText(pathByLanguage[currentLanguage]);
 
                 // The runtime language object is named after the language and parented under the
@@ -109,7 +109,7 @@ namespace Pawnbarian
                 var langRuntime = newLanguageGameObject.AddComponent<LeanLanguageRuntimeCSV>();
 
                 // Add it to Lean Translations folder.
-                langRuntime.gameObject.transform.SetParent(leanLanguage.transform);
+                langRuntime.gameObject.transform.SetParent(leanLocalization.transform);
 
                 // Set the language name.
                 langRuntime.Language = currentLanguage;
@@ -164,7 +164,7 @@ namespace Pawnbarian
 
             try
             {
-                var leanLanguage = LeanLocalization.Instances.First();
+                var leanLocalization = LeanLocalization.Instances.First();
                 var csv = assetByLanguage[currentLanguage].text;
 
                 var newLanguageGameObject = new GameObject(currentLanguage);
@@ -173,7 +173,7 @@ namespace Pawnbarian
                 var langRuntime = newLanguageGameObject.AddComponent<LeanLanguageRuntimeCSV>();
 
                 // Add it to Lean Translations folder.
-                langRuntime.gameObject.transform.SetParent(leanLanguage.transform);
+                langRuntime.gameObject.transform.SetParent(leanLocalization.transform);
 
                 // Set the language name.
                 langRuntime.Language = currentLanguage;

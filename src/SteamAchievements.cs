@@ -78,13 +78,13 @@ namespace Pawnbarian
 			// offline still reach Steam.
 			foreach (var characterProgress in game.ProgressData.characters)
 			{
-				var loopCount = game.MaxChainConquered(characterProgress);
-				// A negative count means no chain conquered for that character, so nothing is
+				var maxChainConquered = game.MaxChainConquered(characterProgress);
+				// A negative value means no chain conquered for that character, so nothing is
 				// sent.
-				if (loopCount >= 0)
+				if (maxChainConquered >= 0)
 				{
-					Debug.Log($"{tag} Awarding chain {loopCount} for {characterProgress.id}");
-					OnConqueredChain(characterProgress.id, loopCount);
+					Debug.Log($"{tag} Awarding chain {maxChainConquered} for {characterProgress.id}");
+					OnConqueredChain(characterProgress.id, maxChainConquered);
 				}
 			}
 

@@ -80,9 +80,9 @@ namespace Pawnbarian.Menus
             gameObject.SetActive(true);
             SetCanvasGroups();
 
-            foreach (var canvasGroup in childCanvasGroups)
+            foreach (var childCanvasGroup in childCanvasGroups)
             {
-                canvasGroup.blocksRaycasts = true;
+                childCanvasGroup.blocksRaycasts = true;
             }
 
             float time = isInstant ? 0 : transitionTime;
@@ -117,9 +117,9 @@ namespace Pawnbarian.Menus
             onHide?.Invoke();
             SetCanvasGroups();
 
-            foreach (var canvasGroup in childCanvasGroups)
+            foreach (var childCanvasGroup in childCanvasGroups)
             {
-                canvasGroup.blocksRaycasts = false;
+                childCanvasGroup.blocksRaycasts = false;
             }
 
             float time = isInstant ? 0 : transitionTime;
