@@ -106,7 +106,7 @@ public class CorePlayerTests
 			CoreRun.Spawn(game, "Grunt", 1, 1);
 			player.ConsumeCharges();
 			CoreRun.Settle(game);
-			var burst = $"{player.Charges} charges, {player.Shields} shields, {2 - player.Moves} moves spent, left: {CoreRun.Sq(CoreRun.Enemies(game, "Grunt").Select(enemy => enemy.Tile))}";
+			var burst = $"{player.Charges} charges, {player.Shields} shields, {player.Type.Moves - player.Moves} moves spent, left: {CoreRun.Sq(CoreRun.Enemies(game, "Grunt").Select(enemy => enemy.Tile))}";
 			player.SkipTurn();
 			Engine.WaitForTurn(game);
 			return burst;

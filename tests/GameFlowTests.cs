@@ -15,7 +15,7 @@ public class GameFlowTests
 {
 	static void ConquerCrypt(Game game)
 	{
-		for (var floor = 0; floor < 3; floor++)
+		for (var floor = 0; floor < game.Dungeon.FloorCount; floor++)
 		{
 			CoreRun.WinFloor(game);
 			if (game.IsShop)

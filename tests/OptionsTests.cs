@@ -195,11 +195,11 @@ public class OptionsTests : IDisposable
 	[InlineData(false, true, "Languages folder not detected, aborting")]
 	[InlineData(true, true, "Trying to load language Klingon but translation file not detected")]
 	[InlineData(true, false, "Trying to load language Klingon but encountered exception. Resetting to English")]
-	public void AnUnloadableLanguageFallsBackToEnglish(bool folder, bool leanLocalization, string error)
+	public void AnUnloadableLanguageFallsBackToEnglish(bool hasLanguagesFolder, bool leanLocalization, string error)
 	{
 		var game = Engine.Load();
 		game.Settings.Language = "Klingon";
-		Scene.Languages(folder ? new[] { leanLocalization ? "Dansk" : "Klingon" } : null);
+		Scene.Languages(hasLanguagesFolder ? new[] { leanLocalization ? "Dansk" : "Klingon" } : null);
 		Scene.Log.Clear();
 
 		Scene.AddLanguageLoader(game, leanLocalization);
@@ -207,7 +207,7 @@ public class OptionsTests : IDisposable
 		Assert.Equal("English", game.Settings.Language);
 		Assert.Null(LeanLocalization.CurrentLanguage);
 		Assert.Contains(Scene.Log, line => line.StartsWith("Error: [LeanLanguageLoader.Awake] " + error));
-		Assert.Equal(folder ? new[] { "English", leanLocalization ? "Dansk" : "Klingon" } : null, game.Languages);
+		Assert.Equal(hasLanguagesFolder ? new[] { "English", leanLocalization ? "Dansk" : "Klingon" } : null, game.Languages);
 	}
 
 	[Fact]

@@ -16,7 +16,7 @@ namespace DG.Tweening
 		static Vector3 With(Vector3 v, float? x = null, float? y = null) => new Vector3(x ?? v.x, y ?? v.y, v.z);
 
 		// A punch's offset: `vibrato` half-waves that decay to zero; elasticity scales the back swings.
-		static float Shake(float p, int vibrato, float elasticity)
+		static float Punch(float p, int vibrato, float elasticity)
 		{
 			float s = MathF.Sin(p * MathF.PI * Math.Max(1, vibrato)) * (1 - p);
 			return s < 0 ? s * elasticity : s;
@@ -61,17 +61,17 @@ namespace DG.Tweening
 				(a, b, p) => Add(Lerp.Vector(a, b, p), new Vector3(0, 1, 0), jumpPower * MathF.Abs(MathF.Sin(p * MathF.PI * numJumps))));
 
 		public static Tweener DOPunchPosition(this Transform t, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
-			=> Make(t, () => t.localPosition, v => t.localPosition = v, default, duration, (a, _, p) => Add(a, punch, Shake(p, vibrato, elasticity)));
+			=> Make(t, () => t.localPosition, v => t.localPosition = v, default, duration, (a, _, p) => Add(a, punch, Punch(p, vibrato, elasticity)));
 
 		public static Tweener DOPunchScale(this Transform t, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
-			=> Make(t, () => t.localScale, v => t.localScale = v, default, duration, (a, _, p) => Add(a, punch, Shake(p, vibrato, elasticity)));
+			=> Make(t, () => t.localScale, v => t.localScale = v, default, duration, (a, _, p) => Add(a, punch, Punch(p, vibrato, elasticity)));
 
 		// Blendable tweens add their change frame by frame, so they stack with other tweens.
 		public static Tweener DOBlendableScaleBy(this Transform t, Vector3 byValue, float duration)
 			=> Blend(t, byValue, duration, p => p, v => t.localScale = Add(t.localScale, v, 1));
 
 		public static Tweener DOBlendablePunchRotation(this Transform t, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
-			=> Blend(t, punch, duration, p => Shake(p, vibrato, elasticity), v => t.localEulerAngles = Add(t.localEulerAngles, v, 1));
+			=> Blend(t, punch, duration, p => Punch(p, vibrato, elasticity), v => t.localEulerAngles = Add(t.localEulerAngles, v, 1));
 
 		static Tweener Blend(Transform t, Vector3 by, float duration, Func<float, float> shape, Action<Vector3> add)
 		{

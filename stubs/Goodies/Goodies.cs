@@ -50,7 +50,7 @@ namespace Goodies
 			while (free.Count > 0)
 			{
 				T item = free.Pop();
-				if ((UnityEngine.Object)item != null)
+				if (item != null)
 				{
 					item.gameObject.SetActive(true);
 					return item;

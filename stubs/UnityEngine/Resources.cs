@@ -361,7 +361,7 @@ namespace UnityEngine
 
 		static readonly object Keep = new();
 
-		static object Item(object value, Dictionary<Object, Object> map, int depth)
+		static object CloneItem(object value, Dictionary<Object, Object> map, int depth)
 		{
 			var copy = CloneValue(value, map, depth);
 			return copy == Keep ? value : copy;
@@ -383,7 +383,7 @@ namespace UnityEngine
 					var arrayCopy = (Array)array.Clone();
 					for (int i = 0; i < array.Length && array.Rank == 1; i++)
 					{
-						arrayCopy.SetValue(Item(array.GetValue(i), map, depth), i);
+						arrayCopy.SetValue(CloneItem(array.GetValue(i), map, depth), i);
 					}
 					return arrayCopy;
 			}
@@ -401,7 +401,7 @@ namespace UnityEngine
 				var dictionaryCopy = (IDictionary)Activator.CreateInstance(type, true);
 				foreach (DictionaryEntry entry in dictionary)
 				{
-					dictionaryCopy[Item(entry.Key, map, depth)] = Item(entry.Value, map, depth);
+					dictionaryCopy[CloneItem(entry.Key, map, depth)] = CloneItem(entry.Value, map, depth);
 				}
 				return dictionaryCopy;
 			}
@@ -410,7 +410,7 @@ namespace UnityEngine
 				var listCopy = (IList)Activator.CreateInstance(type);
 				foreach (var item in list)
 				{
-					listCopy.Add(Item(item, map, depth));
+					listCopy.Add(CloneItem(item, map, depth));
 				}
 				return listCopy;
 			}
